@@ -1,0 +1,5 @@
+public class LBEntry {
+    public string uid;
+    public string name;
+    public int score;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MapStepData {
+	public Vector2 loc;
+	public string pointer;
+	public string marker;
+}

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+
+public class TEXT_DEFAULT
+{
+    public static readonly Dictionary<string, string> text = new Dictionary<string, string>() 
+    {
+        {"sent_heart_request_title", "Accept Life"},
+        {"sent_heart_request_message", "Here's a life - enjoy!"},
+        {"action_congratulate_player", "Congratulate {first_name}"},
+
+        {"feed_level_complete_link_name", "Checkout my greatness!"},
+
+        {"feed_level_complete_link_caption", "I just completed level {level} with a score of {score}."},
+
+        {"feed_level_complete_link_description", "I earned {stars}!"},
+        
+        {"target_stage_tied_single", "Free 1 fruit from its net"},
+        {"target_stage_tied_plural", "Free {num} fruits from\n their nets"},
+        {"target_gem_blue_single", "Collect 1 blue fruit"},
+        {"target_gem_blue_plural", "Collect {num} blue fruits"},
+        {"target_gem_red_single", "Collect 1 red fruit"},
+        {"target_gem_red_plural", "Collect {num} red fruits"},
+        {"target_gem_orange_single", "Collect 1 orange fruit"},
+        {"target_gem_orange_plural", "Collect {num} orange fruits"},
+        {"target_gem_green_single", "Collect 1 green fruit"},
+        {"target_gem_green_plural", "Collect {num} green fruits"},
+        {"target_stage_hearted_single", "Collect 1 leaf"},
+        {"target_stage_hearted_plural", "Collect {num} leaves"},
+        {"target_default_single", "Collect 1 item"},
+        {"target_default_plural", "Collect {num} items"},
+        {"target_star1", "Earn at least {num} points"},
+        
+        {"moves_for_coins", "+{num} moves"},
+         {"moves_for_bomb", "+{num} moves"},
+        
+        {"pass_to_the_next_episode_missing", "You need three barrels to pass to the next game episode. Wait, earn more stars, ask friends or just buy the pass."},
+        {"pass_to_the_next_episode_missing_onlypayment", "You need three barrels to pass to the next game episode. Wait, earn more stars  or just buy the pass."},
+        {"pass_to_the_next_episode_missing_onlyfb", "You need three barrels to pass to the next game episode. Wait, earn more stars, or ask friends."},
+        {"pass_to_the_next_episode_missing_noFB", "You need three barrels to pass to the next game episode. Wait or earn more stars."},
+        {"pass_to_the_next_episode_done", "Congratulations! You have a pass to the next game episode. Click the button below to continue."},
+
+        {"comm_check_wifi", "Check WIFI"},
+        {"comm_check_loggining", "Loging in..."},
+        {"comm_check_loading", "Loading..."},
+        {"level_num_pref", "Level "},
+        {"live_num_full", "Full"},
+        {"payment_failed_general_message", "Payment has failed. You will not be charged for this transaction."},
+        {"quit_dialog_warning", "Are you sure you want to quit? You will\n lose one life if you do!"},
+        {"bomb_alert_warning", "The bomb is about to explode!\nYou can buy extra moves to\npostpone the explosion."},
+        {"bomb_explosure_info", "The bomb is going to explode!\nBe aware of the counter that\nshows the number of moves\nto explosion."},
+        {"bonus_text_1_1", "Surprise! You've got a bonus life waiting for you."},
+        {"bonus_text_2_1", "1. Find FB notification globe at the top right corner of your browser."},
+        {"bonus_text_2_2", "2. Click on the globe and pick your Bonus Life."},
+        {"asked_for_live", "Send me a life"},
+        {"asked_for_pass", "Send me a pass"},
+        {"sent_live", "Accept a life"},
+        {"sent_pass", "Accept a pass"},
+        {"askedforlife_request_title", "Send me a life"},
+        {"askedforlife_request_message", "I need a life, could you send me one?"},
+        {"askedforpass_request_title", "Send me a pass"},
+        {"askedforpass_request_message", "I need a pass, could you send me one?"},
+        {"sentlife_request_title", "Enjoy your life"},
+        {"sentlife_request_message", "Glad to help out!"},
+        {"sentinvite_request_title", "Play with me"},
+        {"sentinvite_request_message", "It will be fun!"},
+        {"sentpass_request_title", "Enjoy your pass"},
+        {"sentpass_request_message", "Glad to help out!"},
+        {"got_a_bonus_live", "You've got a bonus life!"},
+        {"noRequestMessages", "No new Friends Requests"},
+        {"no_moves_reshuffle", "No moves. Re-shuffled."},
+        {"return_from_fullscreen", "Press ESC to exit full screen"},
+        
+        {"three_in_row_text", "Link three or more fruits of the same color to smash them"},
+        {"starExplorure_text", "Link with star-like cracked fruit to smash all fruits close to it."},
+        {"makeAstar_text", "Link 5 fruits to earn a star-cracked fruit."},
+        {"crackPower_text", "Link line-cracked fruit to smash all fruits along the crack direction."},
+        {"makeAcrack_text", "Link 7 fruits to earn a line-cracked fruit."},
+        {"sunPower_text", "Link a fireball with any closest fruit to smash all the fruits of same color."},
+        {"makeAsun_text", "Link 10 fruits to earn a fireball."},
+        {"net_text", "You cannot smash a netted fruit. Link this fruit with others first to release it from its net."},
+        {"container_text", "Unknown fruit may be hidden in a container. Smash a link of fruits close to the container to open it."},
+        {"pin_text", "Some fruits may be pinned to a certain location. Have fun reaching them."},
+        {"box_text", "You can remove boxes by smashing fruits close to them."},
+        {"banana_text", "Clear the path of a banana until it reaches the bottom sensors"},
+        {"bomb_text", "Link the bomb with other fruits of same color to get rid of it. If bomb explodes, you will lose!"},
+        {"fangus_text", "Fungus may attack your fruits. Clean up fruits from fungus by smashing fruits close to it. "},
+        {"tip_ladybug_text", "Ladybugs are crawling around and moving fruits - for better or worse."},
+        {"tipRainbow_text", "Rainbow fruit changes its type after each move."},
+        {"tipCover_text", "Glass cover hides the fruit until next move."},
+        {"tipBrownFungus_text", "Brown fungus spot infects the closest fruit after each move."},
+        {"tipBlueFungus_text", "Blue fungus spot infects all the fruits that touched it."},
+        {"tipBaloon_text", "You need to move the balloon up. Clear the fruits above it to get rid of obstacles."},
+        
+        {"level_unnder_constuction", "Coming soon! This level is under design.\nYou can visit the game group on Facebook to voice your suggestions about what you want to see in the future levels."},
+        {"payment_in_beta", "Payment is not allowed while game is in beta. Enjoy your free play!"},
+        
+        {"update_version_title", "Update is Needed"},
+        {"update_version_text", "You need to update the game to play this level. The new version is free! Just visit the App Store and update."},
+        {"update_version_button_visit", "Visit Now"},
+        {"update_version_button_escape", "No, Thanks"},
+        
+        {"lockedPowerup", "{name} is locked until you reach level {levelNum}."},
+        
+        {"power_ax_desc", "Smash a fruit of your choice!"},
+        {"power_shuffle_desc", "Reshuffle all the loose fruits."},
+        {"power_gibrid_desc", "Replace any fruit of your choice with a Hybrid Fruit which can be matched to fit any combination."},
+        {"power_bombextend_desc", "Add 5 extra moves to the countdown for all visible bombs."},
+        {"power_moveextend_desc", "Add 5 extra moves to your gameplay."},
+        {"power_solution_desc", "Spray the Antifungal Solution to clear all fruits of fungus."},
+        
+        {"power_ax_instruction", "Select the fruit you want to smash."},
+        {"power_gibrid_instruction", "Select the fruit to be replaced with Hybrid Fruit."},
+        
+        {"too_many_powerups_for_lottery", "Lottery is not available: your set of powerups is full! Use your powerups to unlock the lottery."},
+        {"one_free_ticket_vailable", "You have one free lottery ticket available!"},
+        {"too_earler_for_lottery", "The lottery ticket is issued daily. Come back later for a new spin!"},
+        {"loto_you_won", "Congratulations! You won "},
+        {"send_lives_dialog_text", "Send extra lives to your friends!"},
+        {"send_lives_dialog_check1", "Friends who are already playing."},
+        {"send_lives_dialog_check2", "Friends who are ready to join you."},
+        
+    };
+}

@@ -1,0 +1,9 @@
+public class LevelResult
+{
+	public int score;
+	public int stars;
+
+	public LevelResult ()
+	{
+	}
+}
