@@ -1,0 +1,6 @@
+public class LevelResultData
+{
+    public int level;
+    public int score;
+    public int stars;
+}

@@ -1,0 +1,5 @@
+public class PostPackData
+{
+    public string actionId;
+    public string data;
+}

@@ -1,0 +1,6 @@
+using System;
+
+public class SyncLevelesConfigData
+{
+    public DateTime lastLevelsUpdateDate;
+}

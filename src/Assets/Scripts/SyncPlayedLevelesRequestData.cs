@@ -1,0 +1,7 @@
+using System;
+
+public class SyncPlayedLevelesRequestData
+{
+    public DateTime lastPlayDate;
+    public int unlockedLevel;
+}

@@ -1,0 +1,8 @@
+public enum ButtonStatus
+{
+    Normal,
+    Hover,
+    Clicked,
+    Disabled,
+    Selected
+}

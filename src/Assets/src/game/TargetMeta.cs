@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TargetMeta : MonoBehaviour {
+    public string type;
+    public string kind;
+}

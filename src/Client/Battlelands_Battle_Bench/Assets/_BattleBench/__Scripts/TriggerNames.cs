@@ -1,0 +1,3 @@
+public class TriggerNames {
+    public const string mapScene = "map";
+}

@@ -1,0 +1,7 @@
+using System;
+
+public interface IPayment
+{
+    void init();
+    void pay(PriceListItem item, Action<PaymentData> callback);
+}
