@@ -43,7 +43,10 @@ public static class MapScene
 		hearts.gameObject.AddComponent<zoomer>();
 		UIButton("plus", hearts.gameObject, hearts, "PlusClicked");
 		Filled<StarMeter>("StarMeter", upper).transform.localPosition = new Vector3(2.5f, 0f, 0f);
-		Filled<LotoShildManager>("LotoShild", upper).transform.localPosition = new Vector3(-1.5f, -0.5f, 0f);
+		LotoShildManager loto = Filled<LotoShildManager>("LotoShild", upper);
+		loto.transform.localPosition = new Vector3(-1.5f, -0.5f, 0f);
+		foreach (Component c in new Component[] { loto.RunningWheeel.transform, loto.StoppedWheel.transform, loto.numLabel })
+			c.transform.SetParent(loto.LotoPanel.transform, false);
 		MobileSoundButton sound = Filled<MobileSoundButton>("sound", upper);
 		sound.transform.localPosition = new Vector3(5f, 0f, 0f);
 		OnClick(sound.gameObject, sound, "SwitchButtons");
@@ -53,7 +56,7 @@ public static class MapScene
 		if (web) {
 			FbCommunicator fb = Make("FbCommunicator", ui, typeof(FbCommunicator)).GetComponent<FbCommunicator>();
 			fb.fb_buttonPrefab = Btn("fbLogin", "login");
-			fb.checkerPrefab = Filled<CommunicationIndicator>("checker", null).gameObject;
+			fb.checkerPrefab = Checker();
 			map.FbCommunicator = fb.gameObject;
 		} else {
 			MobileFbCommunicator fb = Filled<MobileFbCommunicator>("MobileFbCommunicator", social);
@@ -63,11 +66,9 @@ public static class MapScene
 			map.FbCommunicator = fb.gameObject;
 		}
 		RequestCommunicator bell = Filled<RequestCommunicator>("RequestCommunicator", requests);
-		bell.transform.position = new Vector3(8.4f, 0.4f, 0f);
+		bell.transform.localPosition = new Vector3(8.4f, 0.4f, 0f);
 		map.RequestCommunicator = bell.gameObject;
-		ControlButtonManager invite = Make("inviteFriends", invites, typeof(ControlButtonManager)).GetComponent<ControlButtonManager>();
-		invite.type = "inviteFriends";
-		map.invateMap = Fill(invite).gameObject;
+		map.invateMap = Btn("inviteFriends", "inviteFriends", invites);
 		Fill(map);
 
 		EnergySaver saver = Make("EnergySaver", null, typeof(EnergySaver)).GetComponent<EnergySaver>();

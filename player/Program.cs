@@ -36,6 +36,9 @@ public static class Player
 		int prefs = Array.IndexOf(args, "--prefs");
 		PlayerPrefs.filePath = prefs < 0 ? Path.Combine(Path.GetTempPath(), "linkfruits-" + Environment.ProcessId + ".prefs") : Path.GetFullPath(args[prefs + 1]);
 		server = new GameServer.Server();
+		int note = Array.IndexOf(args, "--note");
+		if (note >= 0)
+			server.externalNoteFile = Path.GetFullPath(args[note + 1]);
 		GLOBALS.backboneURL = server.Start();
 		Scenes.Register(Session.mapSceneName, MapScene.Build);
 		Scenes.Register(Session.levelSceneName, LevelScene.Build);
@@ -69,7 +72,7 @@ public static class Player
 					return "";
 				default: return "unknown command: " + a[0];
 			}
-			Tick(3);
+			Tick(10);
 			return output;
 		} catch (Exception e) {
 			return "error: " + e.Message;

@@ -85,19 +85,13 @@ public static class Scenes
 		return Fill((parent == null ? Template(name, typeof(T)) : Make(name, parent, typeof(T))).GetComponent<T>());
 	}
 
-	// A prefab button: ControlButtonManager answering its dialog's callback with `type`, or broadcasting sendMessage.
-	public static GameObject Btn(string name, string type, string sendMessage = null)
+	// A button: ControlButtonManager answering its owner's callback with `type` (a prefab under Templates when parent is null).
+	public static GameObject Btn(string name, string type, GameObject parent = null)
 	{
-		GameObject go = Template(name, typeof(ControlButtonManager));
-		ControlButtonManager b = go.GetComponent<ControlButtonManager>();
+		ControlButtonManager b = Filled<ControlButtonManager>(name, parent);
 		b.type = type;
-		b.sendMessage = sendMessage;
-		Fill(b);
-		b.HoverButton.SetActive(false);
-		b.ClickedButton.SetActive(false);
-		b.DisabledButton.SetActive(false);
-		b.SelectedButton.SetActive(false);
-		return go;
+		Hide(b.HoverButton, b.ClickedButton, b.DisabledButton, b.SelectedButton);
+		return b.gameObject;
 	}
 
 	// A uGUI button whose persistent onClick calls target.method(argument).
@@ -125,7 +119,7 @@ public static class Scenes
 		return Enumerable.Range(0, n).Select(i => Blank(name + i, parent)).ToArray();
 	}
 
-	static GameObject Checker()
+	public static GameObject Checker()
 	{
 		return Filled<CommunicationIndicator>("commChecker", null).gameObject;
 	}

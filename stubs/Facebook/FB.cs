@@ -216,7 +216,7 @@ public static class FB
         Match size = Regex.Match(fields, @"picture\.width\((\d+)\)\.height\((\d+)\)");
         if (size.Success)
         {
-            string url = "https://graph.facebook.com/" + o["id"] + "/picture?width=" + size.Groups[1] + "&height=" + size.Groups[2];
+            string url = "/" + o["id"] + "/picture?width=" + size.Groups[1] + "&height=" + size.Groups[2];
             o["picture"] = new JsonObject { ["data"] = new JsonObject { ["url"] = url, ["is_silhouette"] = false } };
         }
         return o;

@@ -33,7 +33,6 @@ namespace GameServer
             public DateTime lastVisit;
             public Dictionary<int, int[]> results = new Dictionary<int, int[]>();
             public Dictionary<int, DateTime> passWaitStart = new Dictionary<int, DateTime>();
-            public List<string> bonusCodes = new List<string>();
             public JsonNode playerData;
         }
 
@@ -41,6 +40,7 @@ namespace GameServer
         readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
         readonly List<string[]> received = new List<string[]>();
         readonly HashSet<string> notesSent = new HashSet<string>();
+        readonly HashSet<string> bonusCodes = new HashSet<string>();
         HttpListener listener;
         Thread thread;
 
@@ -229,7 +229,7 @@ namespace GameServer
                 case "askForConfig":
                     p.unlockedLevel = Math.Max(p.unlockedLevel, Int(data["level"]));
                     string code = Guid.NewGuid().ToString("N").Substring(0, 12);
-                    p.bonusCodes.Add(code);
+                    bonusCodes.Add(code);
                     JsonObject config = new JsonObject
                     {
                         ["vary"] = vary,
@@ -325,7 +325,7 @@ namespace GameServer
                     return new JsonObject { ["code"] = 0 };
 
                 case "bonusLife":
-                    if (p.bonusCodes.Remove((string)data["code"] ?? ""))
+                    if (bonusCodes.Remove((string)data["code"] ?? ""))
                     {
                         return Success();
                     }
