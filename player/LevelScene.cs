@@ -40,7 +40,7 @@ public static class LevelScene
 			ItemPrefab<Item>("wall", "wall", typeof(BoxCollider2D))
 		};
 
-		LevelManager lm = Filled<LevelManager>("LevelManager", null);
+		LevelManager lm = Fill(Make("LevelManager", null, typeof(LevelManager)).GetComponent<LevelManager>());
 		lm.superPowerInjector.SetActive(false);
 
 		// the top panel: level, moves, score and targets (platformView), quit, sound, power-ups
@@ -86,7 +86,7 @@ public static class LevelScene
 		rec.pause = UIButton("pause", rec.recordingPanel, rec, "ClickingBUtton", "pause").gameObject;
 		rec.stop = UIButton("stop", rec.recordingPanel, rec, "ClickingBUtton", "stop").gameObject;
 
-		Filled<OrangeGuy>("OrangeGuy", null);
+		Fill(Make("OrangeGuy", null, typeof(OrangeGuy)).GetComponent<OrangeGuy>());
 
 		if (!GLOBALS.IsMobileScreen) {
 			LeaderboardPanelManager lb = Make("LeaderboardPanel", null, typeof(LeaderboardPanelManager)).GetComponent<LeaderboardPanelManager>();

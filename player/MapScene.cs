@@ -17,7 +17,8 @@ public static class MapScene
 		BuildDialogs(Session.mapSceneName);
 
 		GameObject ui = Make("MapUI", null, typeof(RectTransform));
-		MapManager map = (web ? Make("Map", ui, typeof(MapManager)) : Make("Map", ui, typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(MobileLayoutChangeDetector), typeof(MapManager))).GetComponent<MapManager>();
+		MapManager map = Make("Map", ui, web ? new[] { typeof(MapManager) }
+			: new[] { typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(MobileLayoutChangeDetector), typeof(MapManager) }).GetComponent<MapManager>();
 		map.leftButtonPrefab = Btn("leftButton", "left");
 		map.rightButtonPrefab = Btn("rightButton", "right");
 		map.leftButtonPlace = Make("leftButtonPlace", map.gameObject).transform;
@@ -45,8 +46,8 @@ public static class MapScene
 		Filled<StarMeter>("StarMeter", upper).transform.localPosition = new Vector3(2.5f, 0f, 0f);
 		LotoShildManager loto = Filled<LotoShildManager>("LotoShild", upper);
 		loto.transform.localPosition = new Vector3(-1.5f, -0.5f, 0f);
-		foreach (Component c in new Component[] { loto.RunningWheeel.transform, loto.StoppedWheel.transform, loto.numLabel })
-			c.transform.SetParent(loto.LotoPanel.transform, false);
+		foreach (Transform t in new[] { loto.RunningWheeel.transform, loto.StoppedWheel.transform, loto.numLabel.transform })
+			t.SetParent(loto.LotoPanel.transform, false);
 		MobileSoundButton sound = Filled<MobileSoundButton>("sound", upper);
 		sound.transform.localPosition = new Vector3(5f, 0f, 0f);
 		OnClick(sound.gameObject, sound, "SwitchButtons");

@@ -35,6 +35,7 @@ public static class Player
 		GLOBALS.IsMobileScreen = !args.Contains("--web");
 		int prefs = Array.IndexOf(args, "--prefs");
 		PlayerPrefs.filePath = prefs < 0 ? Path.Combine(Path.GetTempPath(), "linkfruits-" + Environment.ProcessId + ".prefs") : Path.GetFullPath(args[prefs + 1]);
+		server?.Stop();
 		server = new GameServer.Server();
 		int note = Array.IndexOf(args, "--note");
 		if (note >= 0)

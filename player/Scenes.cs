@@ -184,6 +184,8 @@ public static class Scenes
 			d.targetShildPrefab = TargetShild();
 			Fill(d);
 			Hide(d.star1, d.star2, d.star3);
+			d.RecordTriangle.transform.SetParent(d.EveryPlayStuff.transform, false);
+			d.checkerButtonPlace.SetParent(d.EveryPlayStuff.transform, false);
 		}),
 		D<DialogCompleted>(d => {
 			d.closeButtonPrefab = Btn("close", "escape");

@@ -19,6 +19,7 @@ namespace GameServer
     {
         public string externalNoteFile;
         public double passWaitSeconds = 3 * 24 * 3600;
+        public double lotoWaitSeconds = 24 * 3600;
         public int maxLevel = -1;
         public int bonusLevel = 0;
         public int logSignificance = 1;
@@ -30,6 +31,7 @@ namespace GameServer
             public int unlockedLevel = 1;
             public int passedBlocks;
             public long lotoTime = -1;
+            public DateTime lotoUsedAt;
             public DateTime lastVisit;
             public Dictionary<int, int[]> results = new Dictionary<int, int[]>();
             public Dictionary<int, DateTime> passWaitStart = new Dictionary<int, DateTime>();
@@ -274,6 +276,14 @@ namespace GameServer
 
                 case "syncLT":
                     p.lotoTime = long.Parse(data.ToString());
+                    // the free ticket comes back a day after it was used
+                    if (p.lotoTime == -1 || p.lotoUsedAt == default)
+                        p.lotoUsedAt = p.lotoTime == -1 ? default : DateTime.UtcNow;
+                    else if ((DateTime.UtcNow - p.lotoUsedAt).TotalSeconds >= lotoWaitSeconds)
+                    {
+                        p.lotoTime = -1;
+                        p.lotoUsedAt = default;
+                    }
                     return new JsonObject { ["code"] = p.lotoTime };
 
                 case "getFriendsData":
