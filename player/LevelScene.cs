@@ -64,6 +64,7 @@ public static class LevelScene
 		UIButton("swipe", top.gameObject, top, "swipeButtonClicked");
 		Fill(top);
 
+		// after the top panel: HUDManager's Awake looks up the platformView
 		HUDManager hud = Make("HUD", null, typeof(HUDManager)).GetComponent<HUDManager>();
 		hud.targetPrefabs = colors.Select(c => Target("gem", c)).Concat(stageTargets.Select(s => Target("stage", s)))
 			.Append(Target("drop", "banana")).Append(Target("obstacle", "obstacle")).ToList();

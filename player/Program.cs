@@ -11,7 +11,7 @@ using TMPro;
 // The start: settings, the server stand-in, the scenes, and a frame loop driven by typed commands.
 public static class Player
 {
-	public const float Frame = 1f / 30f;
+	public const float Frame = 1f / 50f; // one FixedUpdate a frame, as the game reads clicks there
 	public static GameServer.Server server;
 
 	public static void Main(string[] args)
@@ -65,7 +65,7 @@ public static class Player
 				case "click": output = Click(a[1], a.Length > 2 ? int.Parse(a[2]) : 1); break;
 				case "drag": Drag(a.Skip(1).Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray()); break;
 				case "key": Input.PressKey(Enum.Parse<KeyCode>(a[1], true)); break;
-				case "wait": Tick((int)Math.Round(double.Parse(a[1], CultureInfo.InvariantCulture) * 30)); break;
+				case "wait": Tick((int)Math.Round(double.Parse(a[1], CultureInfo.InvariantCulture) * 50)); break;
 				case "show": return Show(a.Length > 1 ? a[1] : null);
 				case "quit":
 					PlayerPrefs.Save();

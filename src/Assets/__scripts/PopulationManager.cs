@@ -69,7 +69,6 @@ public class PopulationManager : MonoBehaviour
             clusterCheck = false;
             if( GemPool.getAllPossibleClasters( powerDistance ).Count == 0 )
             {
-                App.log("DBG reshuffle t=" + Time.time + " gems=" + GemPool.GetGems().Count + " inbox=" + GemPool.GetGems(true, "", "", true).Count);
                 int tries = 10;
                 do
                 {
