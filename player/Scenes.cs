@@ -340,7 +340,9 @@ public static class Scenes
 	public static void BuildDialogs(string sceneName)
 	{
 		Make("CommunicationManager", null, typeof(CommunicationManager));
-		Make("PaymentManager", null, typeof(PaymentManager));
+		// One payment manager for the whole run, as its payment system subscribes to the billing events for good.
+		if (PaymentManager.GetInstance() == null)
+			Object.DontDestroyOnLoad(new GameObject("PaymentManager", typeof(PaymentManager)));
 		Make("EveryPlayManager", null, typeof(EveryPlayManager));
 		if (!GLOBALS.IsMobileScreen)
 			Make("FBCanvasManager", null, typeof(FBCanvasManager));

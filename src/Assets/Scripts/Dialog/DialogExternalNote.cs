@@ -63,6 +63,7 @@ public class DialogExternalNote : HelpDialogManager {
 
     public void initParam(object dict) {
         Dictionary<string, object> data = (Dictionary<string, object>)dict;
+        buttons.Clear();
 
         // get base note data
         if (data.ContainsKey("title")) {
