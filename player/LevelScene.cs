@@ -98,6 +98,8 @@ public static class LevelScene
 			lb.shildPrefab = Fill(shild).gameObject;
 			lb.inviteButtonPrefab = Btn("invite", "invite");
 			lb.transform.position = new Vector3(6f, 4.5f, 0f);
+			// the web level's button back to the map, as LevelManager listens for it
+			Btn("mapButton", "", lb.gameObject).GetComponent<ControlButtonManager>().sendMessage = "LevelEscapeClicked";
 			Fill(lb);
 		}
 	}
