@@ -104,7 +104,7 @@ namespace UnityEngine
 				bool stub = FromStubs(t);
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || !stub && f.IsInitOnly) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || !stub && f.IsInitOnly) continue;
 					if (!stub && (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serializable(f.FieldType))) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
 				}
