@@ -26,7 +26,8 @@ public abstract class GameTest : IDisposable
 		PlayerPrefs.filePath = prefs;
 		foreach (string f in new[] { "networkService", "backboneService" })
 			typeof(Session).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		Session.uid = Session.first_name = Session.bonusCode = "";
+		Session.uid = "0";
+		Session.first_name = Session.bonusCode = "";
 		Session.isInitialRequestSent = false;
 		Session.secondsToPass = Session.bonusLevel = -1;
 		Session.friendsData = new List<FriendsData>();

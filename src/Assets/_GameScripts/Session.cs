@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Session
 {
-    public static string uid = string.Empty;
+    public static string uid = "0"; // a guest, as the stored uid and the leaderboard name one
     public static string first_name = string.Empty;
 
     public static bool isGameBusy;
