@@ -53,6 +53,7 @@ public static class MapScene
 		OnClick(sound.gameObject, sound, "SwitchButtons");
 
 		GameObject social = web ? ui : Make("LowerPanel", ui, typeof(RectTransform), typeof(LowerPanelManager));
+		// The bell stays out of requestPanel: MobileFbCommunicator turns that panel off and on again after a login, which would end its counter.
 		GameObject requests = social, invites = map.gameObject;
 		if (web) {
 			FbCommunicator fb = Make("FbCommunicator", ui, typeof(FbCommunicator)).GetComponent<FbCommunicator>();
@@ -62,7 +63,6 @@ public static class MapScene
 		} else {
 			MobileFbCommunicator fb = Filled<MobileFbCommunicator>("MobileFbCommunicator", social);
 			UIButton("fbLogin", fb.fbButtonPanel, fb, "clicked", "");
-			requests = fb.requestPanel;
 			invites = fb.invitePanel;
 			map.FbCommunicator = fb.gameObject;
 		}

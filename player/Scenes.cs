@@ -119,9 +119,13 @@ public static class Scenes
 		return Enumerable.Range(0, n).Select(i => Blank(name + i, parent)).ToArray();
 	}
 
+	// The label and the circle sit on the background that Hide() turns off.
 	public static GameObject Checker()
 	{
-		return Filled<CommunicationIndicator>("commChecker", null).gameObject;
+		CommunicationIndicator c = Filled<CommunicationIndicator>("commChecker", null);
+		c.label.transform.SetParent(c.bg.transform, false);
+		c.circle.SetParent(c.bg.transform, false);
+		return c.gameObject;
 	}
 
 	static GameObject Alert()

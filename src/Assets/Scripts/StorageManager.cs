@@ -478,8 +478,9 @@ public class StorageManager
 
     public void removeAllPlayerStorage()
     {
+        bool soundOff = IsSoundOff(); // a setting of the device, not of the player
         PlayerPrefs.DeleteAll();
-        PlayerPrefs.Save();
+        SetSoundOff(soundOff);
     }
 
     //--- PlayerPrefs helpers
