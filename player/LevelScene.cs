@@ -28,8 +28,10 @@ public static class LevelScene
 
 		GemPool pool = Make("GemPool", null, typeof(GemPool)).GetComponent<GemPool>();
 		pool.gemColorNames = colors;
-		pool.gemColorPrefabs = colors.Select(c => Blank(c, null)).ToArray();
-		pool.gemPrefab = GemPrefab();
+		// one blank sprite a colour, named after it, so that the renderer's stand-in can tell a recoloured gem
+		Sprite[] colorArt = colors.Select(c => { Sprite a = Sprite.Create(new Texture2D(120, 120), new Rect(0, 0, 120, 120), new Vector2(0.5f, 0.5f)); a.name = c; return a; }).ToArray();
+		pool.gemColorPrefabs = colors.Select((c, i) => { GameObject b = Blank(c, null); b.GetComponent<SpriteRenderer>().sprite = colorArt[i]; return b; }).ToArray();
+		pool.gemPrefab = GemPrefab(colorArt);
 
 		ItemManager items = Make("itemZone", null, typeof(ItemManager)).GetComponent<ItemManager>();
 		items.gameObject.tag = "itemZone";
@@ -112,7 +114,7 @@ public static class LevelScene
 	}
 
 	// Gem with its stage children found by tag, a body per colour goes under gemBody.
-	static GameObject GemPrefab()
+	static GameObject GemPrefab(Sprite[] colorArt)
 	{
 		GameObject go = Template("gem", typeof(Gem), typeof(TargetMeta), typeof(Rigidbody2D), typeof(CircleCollider2D));
 		go.tag = "gem";
@@ -121,7 +123,7 @@ public static class LevelScene
 			Blank(part, go).tag = part;
 		Gem gem = go.GetComponent<Gem>();
 		gem.gemColorNames = colors;
-		gem.colorSprite = colors.Select(c => Art()).ToArray();
+		gem.colorSprite = colorArt;
 		gem.explosionPrefabs = new[] { Meta(Blank("directExplosion", null), "direct", "red"), Meta(Blank("roundExplosion", null), "round", "red") };
 		gem.BombCountLabel = Make("bombCount", gameUtils.GetChildWithTag(go, "bomb"), typeof(TextMeshPro), typeof(MeshRenderer)).GetComponent<TextMeshPro>();
 		return Fill(gem).gameObject;

@@ -156,6 +156,9 @@ public static class Player
 		string text = Text(go);
 		if (text != null)
 			sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+		string art = go.GetComponent<SpriteRenderer>()?.sprite?.name;
+		if (!string.IsNullOrEmpty(art))
+			sb.Append(" [").Append(art).Append(']');
 		sb.Append('\n');
 		foreach (Transform t in go.transform)
 			if (t.gameObject.activeSelf)
