@@ -44,7 +44,7 @@ public class JobTests : GameTest
 		Assert.True(Shown("level1") && Shown("Ticket"));
 		Do("click Ticket");
 		WaitDialog("nextEpisodePass");
-		Assert.NotEqual("????", Text("timeToPass"));
+		Until(() => Text("timeToPass") != "????");
 		Do("click buy", "wait 1");
 		Assert.Equal(Unpaid, Alert());
 		Assert.Equal(0, Store.GetPassedBlocks());
