@@ -75,7 +75,7 @@ public class JobTests : GameTest
 	public void Job04_LivesCountDownAndNoLivesOffersMore()
 	{
 		Store.SetLivesNum(0);
-		Store.SetLivesDate(DateTime.UtcNow.AddSeconds(2 - GLOBALS.liveRestoreInterval));
+		Store.SetLivesDate(DateTime.UtcNow.AddSeconds(5 - GLOBALS.liveRestoreInterval));
 		Start();
 		Assert.Equal("0", Text("mliveNum"));
 		Assert.StartsWith("00:0", Text("mclock"));
