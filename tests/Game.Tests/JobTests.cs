@@ -69,6 +69,12 @@ public class JobTests : GameTest
 		Assert.NotEqual("levelStart", Dialog);
 		Assert.Equal(30, GemPool.CountGems());
 		Assert.Equal("7", Text("movesLabel"));
+		Do("key RightArrow", "wait 1");
+		WaitDialog("levelStart");
+		Assert.Equal("2", Text("levelLabel"));
+		Do("click play", "wait 2", "key LeftArrow", "wait 1");
+		WaitDialog("levelStart");
+		Assert.Equal("1", Text("levelLabel"));
 	}
 
 	[Fact]

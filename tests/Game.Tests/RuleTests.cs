@@ -118,6 +118,21 @@ public class RuleTests : GameTest
 	}
 
 	[Fact]
+	public void Refill_KeepsTheBowlPlayableUntilTheMovesRunOut()
+	{
+		PlayLevel("{'maxGems':40,'moves':45,'gemDistribution':[{'name':'red','quota':1},{'name':'green','quota':1},{'name':'blue','quota':1},{'name':'orange','quota':1}],"
+			+ "'targets':[{'type':'gem','kind':'red','num':999}]}");
+		PopulationManager bowl = UnityEngine.Object.FindObjectOfType<PopulationManager>();
+		while (Progress.moveLeft > 0) {
+			int moves = Progress.moveLeft;
+			Until(() => bowl.isIdleTime() && GemPool.GetGems().All(g => g.transform.position.y < 5.1f && g.GetComponent<Rigidbody2D>().velocity.magnitude < 0.05f) && Chain(3) != null, 20);
+			Drag(Chain(3));
+			Until(() => Progress.moveLeft < moves);
+		}
+		WaitDialog("outOfMoves");
+	}
+
+	[Fact]
 	public void Limits_KeepExtraStageGemsOutUntilOneIsGone()
 	{
 		PlayLevel("{'maxGems':20,'moves':9," + TwoColours + ",'gems':[{'color':'red','stage':'tied','num':3,'position':{'x':2,'y':9}}],"
@@ -175,16 +190,19 @@ public class RuleTests : GameTest
 	public void ExternalNotes_EachShowsItsOwnButtons()
 	{
 		Start();
-		Dictionary<string, object> Note(string title) => new Dictionary<string, object> {
+		Dictionary<string, object> Note(string title, params string[] keys) => new Dictionary<string, object> {
 			{ "title", title },
-			{ "buttons", new Dictionary<string, object> { { "button1", new Dictionary<string, object> { { "title", title }, { "kind", 0 }, { "param", "escape" } } } } }
+			{ "buttons", keys.ToDictionary(k => k, k => (object)new Dictionary<string, object> { { "title", title }, { "kind", 0 }, { "param", "escape" } }) }
 		};
-		Messenger<object>.Broadcast("ExternalNote", Note("First"));
+		Messenger<object>.Broadcast("ExternalNote", Note("First", "button1", "button2"));
 		WaitDialog("externalNote");
-		Do("click button1", "wait 2");
-		Messenger<object>.Broadcast("ExternalNote", Note("Second"));
+		Do("click button2", "wait 2");
+		Messenger<object>.Broadcast("ExternalNote", Note("Second", "button1"));
 		WaitDialog("externalNote");
 		Assert.Equal("Second", Text("button1Text1"));
+		Assert.False(Shown("button2"));
+		Do("click button1", "wait 2");
+		Assert.Null(Dialog);
 	}
 
 	[Fact]

@@ -123,13 +123,13 @@ public class LevelManager: PopulationManager
         if ( Input.GetKeyDown( KeyCode.RightArrow ) )
         {
             currentLevel++;
-            Application.LoadLevel("weblevel");
+            Application.LoadLevel(Session.levelSceneName);
         }
 
         if ( Input.GetKeyDown( KeyCode.LeftArrow ) )
         {
             currentLevel = (currentLevel > 1)? currentLevel - 1 : currentLevel;
-            Application.LoadLevel("weblevel");
+            Application.LoadLevel(Session.levelSceneName);
         }
     }
     

@@ -83,8 +83,9 @@ public class PopulationManager : MonoBehaviour
     public GameObject ActivateOneGem( string color, bool fromTop )
     {
         GameObject go = GemPool.GetOneInactiveGem( color );
-        float y = fromTop ? 5.8f + ( slot / 7 ) % 3 * 0.6f : 0.3f + slot / 7 * 0.56f;
-        go.transform.position = new Vector3( 0.35f + slot % 7 * 0.58f, y, 0 );
+        int column = fromTop ? lowestColumn() : slot % 7;
+        float y = fromTop ? Mathf.Max( 5.8f, columnTop( column ) + 0.6f ) : 0.3f + slot / 7 * 0.56f;
+        go.transform.position = new Vector3( 0.35f + column * 0.58f, y, 0 );
         slot++;
         go.SetActive( true );
         go.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
@@ -130,6 +131,33 @@ public class PopulationManager : MonoBehaviour
         {
             ActivateOneGem( distributionColors[ gameUtils.RandomIntInRange( 0, distributionColors.Count ) ], fromTop );
         }
+    }
+
+    // new gems fall where gems left: over the column whose top is lowest
+    private int lowestColumn()
+    {
+        int best = 0;
+        for( int c = 1; c < 7; c++ )
+        {
+            if( columnTop( c ) < columnTop( best ) )
+            {
+                best = c;
+            }
+        }
+        return best;
+    }
+
+    private float columnTop( int column )
+    {
+        float top = 0;
+        foreach( GameObject go in GemPool.GetGems() )
+        {
+            if( Mathf.Abs( go.transform.position.x - 0.35f - column * 0.58f ) < 0.29f )
+            {
+                top = Mathf.Max( top, go.transform.position.y );
+            }
+        }
+        return top;
     }
 
     private bool gemsSettled()

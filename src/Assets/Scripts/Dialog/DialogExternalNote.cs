@@ -64,6 +64,9 @@ public class DialogExternalNote : HelpDialogManager {
     public void initParam(object dict) {
         Dictionary<string, object> data = (Dictionary<string, object>)dict;
         buttons.Clear();
+        button0.gameObject.SetActive(false);
+        button1.gameObject.SetActive(false);
+        button2.gameObject.SetActive(false);
 
         // get base note data
         if (data.ContainsKey("title")) {
