@@ -13,6 +13,7 @@ public static class Player
 {
 	public const float Frame = 1f / 50f; // one FixedUpdate a frame, as the game reads clicks there
 	public static GameServer.Server server;
+	static Facebook.PictureServer pictures;
 
 	public static void Main(string[] args)
 	{
@@ -33,6 +34,9 @@ public static class Player
 	public static void Start(string[] args)
 	{
 		GLOBALS.IsMobileScreen = !args.Contains("--web");
+		Session.isFBCanvas = !GLOBALS.IsMobileScreen; // the web variant is the Facebook canvas app
+		int deepLink = Array.IndexOf(args, "--deeplink");
+		FB.deepLink = deepLink < 0 ? null : args[deepLink + 1];
 		int prefs = Array.IndexOf(args, "--prefs");
 		PlayerPrefs.filePath = prefs < 0 ? Path.Combine(Path.GetTempPath(), "linkfruits-" + Environment.ProcessId + ".prefs") : Path.GetFullPath(args[prefs + 1]);
 		server?.Stop();
@@ -41,6 +45,9 @@ public static class Player
 		if (note >= 0)
 			server.externalNoteFile = Path.GetFullPath(args[note + 1]);
 		GLOBALS.backboneURL = server.Start();
+		pictures?.Stop();
+		pictures = new Facebook.PictureServer();
+		GLOBALS.fbPictureURL = pictures.Start();
 		Scenes.Register(Session.mapSceneName, MapScene.Build);
 		Scenes.Register(Session.levelSceneName, LevelScene.Build);
 		Application.LoadLevel(Session.mapSceneName);
@@ -70,6 +77,7 @@ public static class Player
 				case "quit":
 					PlayerPrefs.Save();
 					server.Stop();
+					pictures.Stop();
 					return "";
 				default: return "unknown command: " + a[0];
 			}

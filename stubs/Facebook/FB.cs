@@ -58,6 +58,7 @@ public static class FBScreen
 public static class FB
 {
     public static string graphFile = Path.Combine(AppContext.BaseDirectory, "Facebook", "graph.json");
+    public static string deepLink; // the address the canvas app was opened with (a notification's link), or null
     public static bool IsLoggedIn { get; private set; }
     public static string UserId { get; private set; } = "";
     public static string AppId { get { return (string)Graph["app_id"]; } }
@@ -249,7 +250,7 @@ public static class FB
 
     public static void GetDeepLink(FacebookDelegate callback)
     {
-        Answer(callback, (string)Graph["deep_link"]);
+        Answer(callback, deepLink);
     }
 
     public static class Canvas

@@ -3,6 +3,7 @@
 // reply = a JSON object keyed by actionId, plus "externalNote" when one is pushed.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,7 +23,11 @@ namespace GameServer
         public double lotoWaitSeconds = 24 * 3600;
         public int maxLevel = -1;
         public int bonusLevel = 0;
-        public int logSignificance = 1;
+        public int logSignificance = 4; // the game's own log lines are of significance 1 to 4
+        public string playersFile = Path.Combine(AppContext.BaseDirectory, "GameServer", "players.json");
+        public string levelsFolder = Path.Combine(AppContext.BaseDirectory, "Resources", "levels");
+        // the canvas page's code that the game fills in (dynamic_part) on level begin and end and on the map
+        public string pageCode = "document.getElementById('game_bottom').src = 'https://apps.facebook.com/linkfruits/bottom.php?dynamic_part';";
         public string vary = "{\"level_compl_img\":{\"level_complete\":\"https://apps.facebook.com/linkfruits/img/level_complete.png\"}}";
 
         class Player
@@ -57,8 +62,17 @@ namespace GameServer
             }
             if (maxLevel < 0)
             {
-                string levels = Path.Combine(AppContext.BaseDirectory, "Resources", "levels");
-                maxLevel = Directory.Exists(levels) ? Directory.GetFiles(levels, "level*.json").Length : 0;
+                maxLevel = Directory.Exists(levelsFolder) ? Directory.GetFiles(levelsFolder, "level*.json").Length : 0;
+            }
+            // the players known before this run: the Facebook stand-in's app friends
+            if (File.Exists(playersFile))
+            {
+                foreach (KeyValuePair<string, JsonNode> known in JsonNode.Parse(File.ReadAllText(playersFile)).AsObject())
+                {
+                    Player p = PlayerOf(known.Key);
+                    p.lastVisit = DateTime.Parse((string)known.Value["lastVisit"], CultureInfo.InvariantCulture);
+                    Act(p, known.Key, "levelResultPack", known.Value["levels"]);
+                }
             }
             string url = "http://127.0.0.1:" + port + "/";
             listener = new HttpListener();
@@ -220,11 +234,13 @@ namespace GameServer
                     if (!guest)
                     {
                         PlayerOf(owner).playerData = data.DeepClone();
+                        Act(PlayerOf(owner), owner, "levelResultPack", data["levels"] ?? new JsonArray());
                     }
                     if (p.playerData == null)
                     {
                         p.playerData = guest ? data.DeepClone() : new JsonObject();
                         p.playerData["uid"] = uid;
+                        Act(p, uid, "levelResultPack", p.playerData["levels"] ?? new JsonArray());
                     }
                     return p.playerData.DeepClone();
 
@@ -240,7 +256,11 @@ namespace GameServer
                         ["log"] = logSignificance,
                         ["errorlog"] = logSignificance,
                         ["logLevelResult"] = true,
-                        ["isNewPlayer"] = !p.configured
+                        ["isNewPlayer"] = !p.configured,
+                        ["showWeb"] = true,
+                        ["reportQuery"] = true,
+                        ["ecn"] = 0,
+                        ["evalCode"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(pageCode))
                     };
                     if (maxLevel > 0)
                     {
@@ -250,7 +270,17 @@ namespace GameServer
                     return config;
 
                 case "syncLevelsConfig":
-                    return new JsonArray();
+                    // the level files written since the client's last update
+                    DateTime since = DateTime.Parse((string)data["lastLevelsUpdateDate"], CultureInfo.InvariantCulture);
+                    JsonArray rows = new JsonArray();
+                    foreach (string file in Directory.Exists(levelsFolder) ? Directory.GetFiles(levelsFolder, "level*.json") : new string[0])
+                    {
+                        if (File.GetLastWriteTimeUtc(file) > since)
+                        {
+                            rows.Add(new JsonObject { ["level"] = int.Parse(Path.GetFileNameWithoutExtension(file).Substring(5)), ["meta"] = File.ReadAllText(file) });
+                        }
+                    }
+                    return rows;
 
                 case "syncPlayedLevels":
                     p.unlockedLevel = Math.Max(p.unlockedLevel, Int(data["unlockedLevel"]));

@@ -21,6 +21,12 @@ public abstract class GameTest : IDisposable
 
 	protected GameTest()
 	{
+		Reset();
+	}
+
+	// A clean engine and fresh game statics, as in a new run of the program.
+	void Reset()
+	{
 		Engine.Reset();
 		MessengerInternal.eventTable.Clear();
 		PlayerPrefs.filePath = prefs;
@@ -59,6 +65,14 @@ public abstract class GameTest : IDisposable
 	{
 		started = true;
 		Player.Start(args.Concat(new[] { "--prefs", prefs }).ToArray());
+	}
+
+	// Quits the player and starts it again on the same saved game.
+	protected void Restart(params string[] args)
+	{
+		Player.Run("quit");
+		Reset();
+		Start(args);
 	}
 
 	// Runs player commands; each must be understood and find its object.
@@ -110,6 +124,7 @@ public abstract class GameTest : IDisposable
 	protected static void Level(int num, string json)
 	{
 		Store.SetLevelJson(num, json.Replace('\'', '"'));
+		Store.SetLastLevelsUpdateDate(DateTime.UtcNow);
 	}
 
 	// Opens level `num` (of the first block) from its map point and presses play.

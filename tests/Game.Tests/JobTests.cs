@@ -116,6 +116,7 @@ public class JobTests : GameTest
 	{
 		Store.SetLivesNum(3);
 		Store.SetLivesDate(DateTime.UtcNow);
+		Store.UpdateLevelResult(1, new LevelResult { score = 4200, stars = 2 });
 		Start();
 		Do("wait 4", "click fbLogin", "wait 4");
 		Assert.Equal("100000000000101", Session.uid);
@@ -129,6 +130,31 @@ public class JobTests : GameTest
 		Do("wait 2", "click selectAll", "click accept", "wait 2");
 		Assert.Empty(RequestManager.GetAllRequests());
 		Assert.Equal(4, FinanceManager.GetLivesNum());
+		// the guest's results now belong to the player on the server
+		string played = null;
+		Session.BackboneService.Send(new PostPackData { actionId = "syncPlayedLevels", data = "{\"unlockedLevel\":1}" }, reply => played = reply);
+		Until(() => played != null);
+		Assert.Contains("{\"level\":1,\"score\":4200,\"stars\":2}", played);
+	}
+
+	[Fact]
+	public void Job06_WebLeaderboardShowsFriendsWithPicturesAndSendsHearts()
+	{
+		Start("--web");
+		Until(() => FB.IsLoggedIn);
+		Do("wait 2", "click level1", "wait 1");
+		WaitDialog("levelStart");
+		Do("click play", "wait 2", "click gotIt");
+		Until(() => Player.Active().Count(g => g.name == "uncheckedSend(Clone)") == 3);
+		string board = Player.Show("leaderboardShild");
+		foreach (string shown in new[] { "\"Chris\"", "\"9800\"", "\"Bella\"", "\"5200\"", "\"Dana\"", "\"3100\"" })
+			Assert.Contains(shown, board);
+		Until(() => Session.friendsData.All(f => Session.profilePic.ContainsKey(f.uid)));
+		Assert.Equal(120, Session.profilePic[Session.friendsData[0].uid].rect.width);
+		Do("click uncheckedSend", "wait 1");
+		Assert.True(Shown("checkedSend"));
+		Assert.NotEqual(DateTime.MinValue, Store.GetHeartSendDateForUid("100000000000103"));
+		Until(() => Sent("logger").Any(l => l.Contains("Player Started level 1")));
 	}
 
 	[Fact]
@@ -141,6 +167,7 @@ public class JobTests : GameTest
 		Player.server.externalNoteFile = note;
 		Until(() => Store.GetMaxLevel() == Player.server.maxLevel && Session.bonusCode != "");
 		Until(() => Session.secondsToPass > 0);
+		Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "levels", "level14.json")), Store.GetLevelJson(14));
 		WaitDialog("externalNote");
 		Assert.Equal("Hello", Text("title"));
 		Do("click button0", "wait 1");
@@ -312,5 +339,36 @@ public class JobTests : GameTest
 		Assert.Equal(Unpaid, Alert());
 		Assert.Equal(0, Progress.moveLeft);
 		Assert.Equal("outOfMoves", Dialog);
+	}
+
+	[Fact]
+	public void Job18_CanvasLogsInFillsPageCodeAndGivesTheBonusLifeFromItsLink()
+	{
+		Store.SetLivesNum(1);
+		Store.SetLivesDate(DateTime.UtcNow);
+		Store.SetUnlockedLevel(2);
+		Level(2, "{'maxGems':30,'moves':1," + TwoColours + ",'targets':[{'type':'gem','kind':'blue','num':5}]}");
+		Start("--web");
+		Until(() => FB.IsLoggedIn && Store.GetEvalCode(0) != "");
+		Do("click level2", "wait 1");
+		WaitDialog("levelStart");
+		Do("click play", "wait 2");
+		Assert.Contains("dynamic_part", gameUtils.Base64Decode(Store.GetEvalCode(0)));
+		Drag(Chain(3));
+		WaitDialog("outOfMoves");
+		Do("click giveUp");
+		WaitDialog("levelFailed");
+		Do("click continue");
+		WaitDialog("extraHeart");
+		Do("click acceptLive");
+		Until(() => Sent("bonusLife").Count == 1 && Store.GetBonusId() != "");
+		string link = "https://apps.facebook.com/linkfruits/?fb_source=notification&bonus=";
+		Restart("--web", "--deeplink", link + "wrong");
+		Until(() => Sent("logger").Any(l => l.Contains("\"type\":\"query\"")));
+		Assert.Equal(0, FinanceManager.GetLivesNum());
+		Restart("--web", "--deeplink", link + Store.GetBonusId());
+		Until(() => FinanceManager.GetLivesNum() == 1);
+		Until(() => Player.Active().Any(g => g.GetComponent<TMPro.TextMeshPro>()?.text == App.text("got_a_bonus_live")));
+		Assert.Equal("", Store.GetBonusId());
 	}
 }

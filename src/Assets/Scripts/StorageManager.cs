@@ -478,9 +478,25 @@ public class StorageManager
 
     public void removeAllPlayerStorage()
     {
-        bool soundOff = IsSoundOff(); // a setting of the device, not of the player
+        // the settings of the device and its page, and the server's levels, are not the player's
+        bool soundOff = IsSoundOff();
+        string evalCode = GetEvalCode(0);
+        int maxLevel = GetMaxLevel();
+        DateTime levelsDate = GetLastLevelsUpdateDate();
+        List<string> levels = new List<string>();
+        for (int level = 1; level <= maxLevel && PlayerPrefs.HasKey("maxLevel"); level++)
+        {
+            levels.Add(GetLevelJson(level));
+        }
         PlayerPrefs.DeleteAll();
         SetSoundOff(soundOff);
+        SetEvalCode(evalCode, 0);
+        SetLastLevelsUpdateDate(levelsDate);
+        for (int level = 1; level <= levels.Count; level++)
+        {
+            SetLevelJson(level, levels[level - 1]);
+            SetMaxLevel(maxLevel);
+        }
     }
 
     //--- PlayerPrefs helpers

@@ -12,6 +12,9 @@ public static class GLOBALS
     // the game's server (BackboneService posts here)
     public static string backboneURL = "http://127.0.0.1:8080/";
 
+    // where profile pictures are asked for (FBUtil.GetPictureURL)
+    public static string fbPictureURL = "https://graph.facebook.com/";
+
     // Facebook open graph objects sent and asked for in requests
     public static string LifeId = "100000000000201";
     public static string PassId = "100000000000202";

@@ -7,7 +7,7 @@ public class FBUtil
 {
     public static string GetPictureURL(string facebookID, int width, int height, string type = null)
     {
-        string url = "/" + facebookID + "/picture?width=" + width + "&height=" + height;
+        string url = GLOBALS.fbPictureURL + facebookID + "/picture?width=" + width + "&height=" + height;
         if (type != null)
         {
             url += "&type=" + type;
