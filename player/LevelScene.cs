@@ -57,12 +57,16 @@ public static class LevelScene
 		OnClick(sound.gameObject, sound, "SwitchButtons");
 		top.upperLeftBlock = Make("upperLeftBlock", top.gameObject);
 		top.powerupSet = Make("powerupSet", top.upperLeftBlock);
-		foreach (string id in GLOBALS.powerupMeta.Keys) {
-			MobilePowerUpManager p = Make("powerup_" + id, top.powerupSet, typeof(MobilePowerUpManager)).GetComponent<MobilePowerUpManager>();
-			p.PowerUpId = id;
-			OnClick(p.gameObject, p, "PowerUpClicked");
-			Fill(p);
-		}
+		// a tall phone's power-up bar, shown instead of the left blocks when a power-up is available
+		top.powerupMainBlock = Make("powerupMainBlock", top.gameObject);
+		top.powerupMainBlock.SetActive(false);
+		foreach (GameObject set in new[] { top.powerupSet, top.powerupMainBlock })
+			foreach (string id in GLOBALS.powerupMeta.Keys) {
+				MobilePowerUpManager p = Make("powerup_" + id, set, typeof(MobilePowerUpManager)).GetComponent<MobilePowerUpManager>();
+				p.PowerUpId = id;
+				OnClick(p.gameObject, p, "PowerUpClicked");
+				Fill(p);
+			}
 		UIButton("swipe", top.gameObject, top, "swipeButtonClicked");
 		Fill(top);
 

@@ -19,6 +19,12 @@ public static class MapScene
 		GameObject ui = Make("MapUI", null, typeof(RectTransform));
 		MapManager map = Make("Map", ui, web ? new[] { typeof(MapManager) }
 			: new[] { typeof(RectTransform), typeof(VerticalLayoutGroup), typeof(MobileLayoutChangeDetector), typeof(MapManager) }).GetComponent<MapManager>();
+		if (!web) {
+			RectTransform stretched = (RectTransform)map.transform; // over MapUI, whose rect is the screen's
+			stretched.anchorMin = Vector2.zero;
+			stretched.anchorMax = Vector2.one;
+			stretched.sizeDelta = Vector2.zero;
+		}
 		map.leftButtonPrefab = Btn("leftButton", "left");
 		map.rightButtonPrefab = Btn("rightButton", "right");
 		map.leftButtonPlace = Make("leftButtonPlace", map.gameObject).transform;

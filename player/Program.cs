@@ -33,6 +33,8 @@ public static class Player
 	public static void Start(string[] args)
 	{
 		GLOBALS.IsMobileScreen = !args.Contains("--web");
+		Screen.width = GLOBALS.IsMobileScreen ? 720 : 1024; // a portrait phone, or a landscape browser window
+		Screen.height = GLOBALS.IsMobileScreen ? 1280 : 768;
 		int prefs = Array.IndexOf(args, "--prefs");
 		PlayerPrefs.filePath = prefs < 0 ? Path.Combine(Path.GetTempPath(), "linkfruits-" + Environment.ProcessId + ".prefs") : Path.GetFullPath(args[prefs + 1]);
 		server?.Stop();
@@ -65,6 +67,7 @@ public static class Player
 				case "click": output = Click(a[1], a.Length > 2 ? int.Parse(a[2]) : 1); break;
 				case "drag": Drag(a.Skip(1).Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray()); break;
 				case "key": Input.PressKey(Enum.Parse<KeyCode>(a[1], true)); break;
+				case "screen": Screen.width = int.Parse(a[1]); Screen.height = int.Parse(a[2]); break;
 				case "wait": Tick((int)Math.Round(double.Parse(a[1], CultureInfo.InvariantCulture) * 50)); break;
 				case "show": return Show(a.Length > 1 ? a[1] : null);
 				case "quit":

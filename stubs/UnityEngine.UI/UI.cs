@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI (uGUI): Image, RawImage, Text, Toggle, Button, layout groups holding their state; nothing is drawn or laid out.
+// Stand-in for UnityEngine.UI (uGUI): Image, RawImage, Text, Toggle, Button, layout groups placing their children; nothing is drawn.
+using System.Linq;
 using System.Reflection;
 using UnityEngine.Events;
 
@@ -29,9 +30,26 @@ namespace UnityEngine.UI
         public bool isOn;
     }
 
-    public class VerticalLayoutGroup : MonoBehaviour { }
+    // While enabled, its active RectTransform children share its rect evenly: a column from the top or a row from the left.
+    public class HorizontalOrVerticalLayoutGroup : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            Rect r = GetComponent<RectTransform>().rect;
+            bool column = this is VerticalLayoutGroup;
+            RectTransform[] children = transform.Cast<Transform>().OfType<RectTransform>().Where(t => t.gameObject.activeSelf).ToArray();
+            for (int i = 0; i < children.Length; i++)
+            {
+                float share = (i + 0.5f) / children.Length;
+                children[i].sizeDelta = column ? new Vector2(r.width, r.height / children.Length) : new Vector2(r.width / children.Length, r.height);
+                children[i].anchoredPosition = column ? new Vector2(r.center.x, r.yMax - share * r.height) : new Vector2(r.xMin + share * r.width, r.center.y);
+            }
+        }
+    }
 
-    public class HorizontalLayoutGroup : MonoBehaviour { }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class Button : MonoBehaviour
     {

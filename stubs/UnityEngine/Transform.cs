@@ -137,9 +137,13 @@ namespace UnityEngine
 
 	public class RectTransform : Transform
 	{
+		public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
+		public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta = new Vector2(100, 100);
 		public Vector2 anchoredPosition { get => localPosition_; set => localPosition_ = new Vector3(value.x, value.y, localPosition_.z); }
-		public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
+		// The parent's size between the anchors plus sizeDelta; a root one (a canvas) has the screen's.
+		Vector2 Size => parentT is RectTransform p ? new Vector2(p.Size.x * (anchorMax.x - anchorMin.x), p.Size.y * (anchorMax.y - anchorMin.y)) + sizeDelta : new Vector2(Screen.width, Screen.height);
+		public Rect rect => new Rect(-Size.x / 2, -Size.y / 2, Size.x, Size.y);
 	}
 
 	public class CanvasGroup : Behaviour

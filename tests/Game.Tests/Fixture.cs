@@ -41,8 +41,6 @@ public abstract class GameTest : IDisposable
 		ShadowManager.IsActive = false;
 		ApplyPowerupManager.isPowerupModeOn = false;
 		GLOBALS.IsMobileScreen = true;
-		Screen.width = 1024;
-		Screen.height = 768;
 		UnityEngine.Random.seed = 7;
 	}
 
