@@ -179,7 +179,8 @@ namespace UnityEngine
 				float pen = Overlap(a, b, out Vector2 n);
 				if (pen > -0.05f) touching.Add((a, b, n, Math.Max(-pen, 0f) / dt));
 			}
-			// sequential impulses, no bounce; a Coulomb-like tangential damping (0.4, Unity's default friction) lets piles come to rest
+			// sequential impulses, no bounce; a Coulomb-like tangential damping (0.4, Unity's default friction) lets piles come to rest;
+			// a circle against a box has none, as it would roll down the box (there is no rotation model)
 			var jn = new float[touching.Count];
 			var jt = new float[touching.Count];
 			var nextWarm = new Dictionary<(Collider2D, Collider2D), (float, float)>();
@@ -198,7 +199,7 @@ namespace UnityEngine
 					float w = a.w + b.w, dj = -(Vector2.Dot(Rel(a, b), n) + gap) / w, old = jn[k];
 					jn[k] = Math.Max(old + dj, 0f);
 					Apply(a, b, n * (jn[k] - old));
-					float dt2 = -Vector2.Dot(Rel(a, b), t) / w, oldT = jt[k], max = 0.4f * jn[k];
+					float dt2 = -Vector2.Dot(Rel(a, b), t) / w, oldT = jt[k], max = (a.circle == b.circle ? 0.4f : 0f) * jn[k];
 					jt[k] = Mathf.Clamp(oldT + dt2, -max, max);
 					Apply(a, b, t * (jt[k] - oldT));
 				}

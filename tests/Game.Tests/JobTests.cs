@@ -218,12 +218,14 @@ public class JobTests : GameTest
 	[Fact]
 	public void Job10_LevelFileContentAndMissingLevel()
 	{
-		Store.SetUnlockedLevel(15);
+		Store.SetUnlockedLevel(22);
+		Store.SetPassedBlocks(1);
 		Start();
-		Do("click point 15", "wait 1");
+		Do("click point 2", "wait 1");
 		WaitDialog("underConstruction");
 		Do("click escape", "wait 3");
 		Assert.Equal("map", Application.loadedLevelName);
+		Do("click leftButton", "wait 2");
 		Play(3);
 		var level = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "levels", "level3.json")));
 		foreach (var stage in ((List<object>)level["gems"]).Cast<Dictionary<string, object>>().GroupBy(g => (string)g["stage"]))
