@@ -255,6 +255,30 @@ public class JobTests : GameTest
 	}
 
 	[Fact]
+	public void Job11_EnoughStarsPassTheBlockAndLevel21SharesItsWin()
+	{
+		for (int level = 1; level <= 20; level++)
+			Store.UpdateLevelResult(level, new LevelResult { score = 9000, stars = 2 });
+		Store.SetUnlockedLevel(21);
+		Level(21, "{'maxGems':30,'moves':5,'star1Score':500," + Red + ",'targets':[{'type':'gem','kind':'red','num':3}]}");
+		Start();
+		Do("wait 4", "click fbLogin", "wait 4");
+		Until(() => Store.GetStoredUid() == "100000000000101" && Sent("syncPlayedLevels").Count > 0);
+		Do("click Ticket");
+		WaitDialog("nextEpisodePass");
+		Assert.Equal(3, Player.Active().Count(g => g.name.StartsWith("BurrelFull")));
+		Do("click continue", "wait 3");
+		Assert.Equal(1, Store.GetPassedBlocks());
+		Play(1);
+		Assert.Equal(21, Progress.levelNum);
+		Drag(Chain(3));
+		WaitDialog("levelCompleted");
+		Until(() => Shown("share"));
+		Do("click share", "wait 1", "click share");
+		Until(() => Dialog != "levelCompleted");
+	}
+
+	[Fact]
 	public void Job12_OutOfMovesGiveUpLosesLife()
 	{
 		PlayLevel("{'maxGems':30,'moves':1," + TwoColours + ",'targets':[{'type':'gem','kind':'blue','num':5}]}");
