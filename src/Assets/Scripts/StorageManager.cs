@@ -495,6 +495,9 @@ public class StorageManager
         for (int level = 1; level <= levels.Count; level++)
         {
             SetLevelJson(level, levels[level - 1]);
+        }
+        if (levels.Count > 0)
+        {
             SetMaxLevel(maxLevel);
         }
     }
