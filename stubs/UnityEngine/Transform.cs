@@ -143,7 +143,7 @@ namespace UnityEngine
 		public Vector2 anchoredPosition { get => localPosition_; set => localPosition_ = new Vector3(value.x, value.y, localPosition_.z); }
 		// The parent's size between the anchors plus sizeDelta; a root one (a canvas) has the screen's.
 		Vector2 Size => parentT is RectTransform p ? new Vector2(p.Size.x * (anchorMax.x - anchorMin.x), p.Size.y * (anchorMax.y - anchorMin.y)) + sizeDelta : new Vector2(Screen.width, Screen.height);
-		public Rect rect => new Rect(-Size.x / 2, -Size.y / 2, Size.x, Size.y);
+		public Rect rect { get { Vector2 size = Size; return new Rect(-size.x / 2, -size.y / 2, size.x, size.y); } }
 	}
 
 	public class CanvasGroup : Behaviour

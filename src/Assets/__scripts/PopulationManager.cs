@@ -137,11 +137,14 @@ public class PopulationManager : MonoBehaviour
     private int lowestColumn()
     {
         int best = 0;
+        float lowest = columnTop( 0 );
         for( int c = 1; c < 7; c++ )
         {
-            if( columnTop( c ) < columnTop( best ) )
+            float top = columnTop( c );
+            if( top < lowest )
             {
                 best = c;
+                lowest = top;
             }
         }
         return best;
