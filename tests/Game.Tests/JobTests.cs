@@ -262,6 +262,7 @@ public class JobTests : GameTest
 		Store.SetUnlockedLevel(21);
 		Level(21, "{'maxGems':30,'moves':5,'star1Score':500," + Red + ",'targets':[{'type':'gem','kind':'red','num':3}]}");
 		Start();
+		Until(() => Store.GetMaxLevel() == 21); // the server's config came before the login's replacement, so level 21 stays
 		Do("wait 4", "click fbLogin", "wait 4");
 		Until(() => Store.GetStoredUid() == "100000000000101" && Sent("syncPlayedLevels").Count > 0);
 		Do("click Ticket");
