@@ -299,6 +299,9 @@ public static class Scenes
 			d.button0 = UIButton("button0", d.gameObject, d, "buttonListener", "button0");
 			d.button1 = UIButton("button1", d.gameObject, d, "buttonListener", "button1");
 			d.button2 = UIButton("button2", d.gameObject, d, "buttonListener", "button2");
+			d.button1Text0 = Make("button1Text0", d.button0.gameObject).AddComponent<TextMeshProUGUI>();
+			d.button1Text1 = Make("button1Text1", d.button1.gameObject).AddComponent<TextMeshProUGUI>();
+			d.button1Text2 = Make("button1Text2", d.button2.gameObject).AddComponent<TextMeshProUGUI>();
 			UIButton("escape", d.gameObject, d, "buttonClick", "escape");
 		}),
 		D<DialogDailySendingLives>(d => {

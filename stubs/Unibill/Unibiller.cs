@@ -64,12 +64,19 @@ public static class Unibiller
         }
     }
 
+    // A store answers after the call has returned: on the next frame.
     public static void initiatePurchase(string id, string developerPayload)
     {
-        if (onPurchaseFailed != null)
+        Action<float> answer = null;
+        answer = dt =>
         {
-            onPurchaseFailed(Item(id));
-        }
+            Engine.tweenStep -= answer;
+            if (onPurchaseFailed != null)
+            {
+                onPurchaseFailed(Item(id));
+            }
+        };
+        Engine.tweenStep += answer;
     }
 
     public static int GetPurchaseCount(PurchasableItem item)

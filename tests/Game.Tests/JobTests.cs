@@ -90,6 +90,8 @@ public class JobTests : GameTest
 		Assert.Equal("map", Application.loadedLevelName);
 		Do("click buy", "wait 1");
 		Assert.Equal(Unpaid, Alert());
+		Do("click buy", "wait 1");
+		Until(() => Sent("logger").Count(l => l.Contains("Buying lives was failed")) == 2);
 		Until(() => Text("mliveNum") == "1");
 		Do("click askFriends");
 		WaitDialog("askForPass");
@@ -114,8 +116,9 @@ public class JobTests : GameTest
 	[Fact]
 	public void Job06_FacebookLoginFriendsAndRequests()
 	{
+		DateTime livesDate = DateTime.UtcNow.AddMinutes(-10);
 		Store.SetLivesNum(3);
-		Store.SetLivesDate(DateTime.UtcNow);
+		Store.SetLivesDate(livesDate);
 		Store.UpdateLevelResult(1, new LevelResult { score = 4200, stars = 2 });
 		Start();
 		Do("wait 4", "click fbLogin", "wait 4");
@@ -123,6 +126,7 @@ public class JobTests : GameTest
 		Assert.Equal(Session.uid, Store.GetStoredUid());
 		Assert.Equal(3, Session.friendsData.Count);
 		Until(() => Sent("getFriendsData").Count > 0);
+		Assert.Equal(livesDate, Store.GetLivesDate());
 		Assert.Equal(3, RequestManager.GetAllRequests().Count);
 		Do("click RequestCommunicator");
 		WaitDialog("askForPass");

@@ -200,7 +200,7 @@ public class RuleTests : GameTest
 		Messenger<object>.Broadcast("ExternalNote", Note("Second", "button1"));
 		WaitDialog("externalNote");
 		Assert.Equal("Second", Text("button1Text1"));
-		Assert.False(Shown("button2"));
+		Assert.False(Shown("button2") || Shown("button1Text2"));
 		Do("click button1", "wait 2");
 		Assert.Null(Dialog);
 	}
@@ -331,6 +331,7 @@ public class RuleTests : GameTest
 		PriceListItem item = PriceList.FindOneItemByBundle("setOfLives");
 		PaymentData got = null;
 		PaymentManager.GetInstance().Pay(item, pd => got = pd);
+		Until(() => got != null);
 		Assert.Equal(1, got.code);
 		Assert.Equal(App.text("payment_failed_general_message"), got.message);
 		Unibiller.CompletePurchaseForTest(GLOBALS.winBundlePrefix + item.winId);

@@ -402,6 +402,7 @@ public class StorageManager
         data.Add("unlockedLevel", GetUnlockedLevel());
         data.Add("passedBlocks", GetPassedBlocks());
         data.Add("lives", GetLivesNum());
+        data.Add("livesDate", PlayerPrefs.GetString("livesDate", string.Empty));
         data.Add("lotoTime", GetLotoTime());
         data.Add("lotoTickets", GetLotoTicketNum());
 
@@ -446,7 +447,11 @@ public class StorageManager
         if (data.ContainsKey("lives"))
         {
             SetLivesNum(Convert.ToInt32(data["lives"]));
-            SetLivesDate(DateTime.UtcNow);
+            setString("livesDate", data.ContainsKey("livesDate") ? data["livesDate"].ToString() : string.Empty);
+            if (GetLivesDate() == DateTime.MinValue)
+            {
+                SetLivesDate(DateTime.UtcNow);
+            }
         }
         if (data.ContainsKey("lotoTime"))
         {
