@@ -62,7 +62,8 @@ public class lineDrawer{
 
 	public static void cleanLines(){
 		foreach (VectorLine line in lines) {
-			line.active = false;
+			VectorLine drawn = line;
+			VectorLine.Destroy (ref drawn);
 		}
 
 		lines.Clear ();

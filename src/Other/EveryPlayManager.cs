@@ -11,12 +11,12 @@ public class EveryPlayManager : MonoBehaviour
 
     void Start()
     {
-        Everyplay.ReadyForRecording += readyForRecordingEvent;
         Everyplay.SetMaxRecordingMinutesLength(10);
     }
 
     void OnEnable()
     {
+        Everyplay.ReadyForRecording += readyForRecordingEvent;
         Messenger<int, LevelResult>.AddListener("LevelCompleted", onLevelCompleted);
     }
 

@@ -119,7 +119,7 @@ public class FBCanvasManager : MonoBehaviour
         }
         bottomParams = dp;
         int lives = FinanceManager.GetLivesNum();
-        dp += "&lives=" + lives; 
+        dp += "&lives=" + lives + alertParams; 
 
         StorageManager sm = StorageManager.GetInstance();
         int evalCode = sm.GetEvalCodeNum();

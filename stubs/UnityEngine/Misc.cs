@@ -169,10 +169,11 @@ namespace UnityEngine
 		public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? ""))));
 	}
 
-	public sealed class WWW
+	public sealed class WWW : IDisposable
 	{
 		static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 		readonly Task task;
+		readonly HttpRequestMessage request;
 		public string url { get; }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; } = new byte[0];
@@ -196,8 +197,12 @@ namespace UnityEngine
 					req.Content.Headers.Remove(h.Key);
 					req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				}
+			request = req;
 			task = Run(req);
 		}
+
+		// releases the request and its posted content (an unfinished request ends with an error)
+		public void Dispose() => request.Dispose();
 
 		async Task Run(HttpRequestMessage req)
 		{

@@ -36,5 +36,12 @@ namespace Vectrosity
         }
 
         public void Draw3D() { }
+
+        // the line's object goes: nothing drawn is kept, the reference is cleared
+        public static void Destroy(ref VectorLine line)
+        {
+            line.active = false;
+            line = null;
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -101,13 +102,16 @@ public class JobTests : GameTest
 	[Fact]
 	public void Job05_LotterySpinGrantsPowerupAndUsesFreeTicket()
 	{
-		Store.SetUnlockedLevel(5);
+		Store.SetUnlockedLevel(8);
+		Store.SetPowerupNum("ax", FinanceManager.maxPowerupNum); // its cells leave the wheel
 		Start();
 		Assert.True(Shown("RunningWheeel"));
 		Do("click LotoShild");
 		WaitDialog("lottery");
 		Do("click spin", "wait 15");
-		Assert.True(GLOBALS.powerupMeta.Keys.Sum(FinanceManager.GetPowerup) > 0);
+		// the wheel stops on the drawn prize, and that prize is granted
+		string drawn = (string)typeof(LotoRoller).GetField("winPowid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<LotoRoller>());
+		Assert.Equal(1, FinanceManager.GetPowerup(drawn == "jackpot" ? "shuffle" : drawn));
 		Assert.Equal(0, Store.GetLotoTime());
 		Until(() => Sent("syncLT").Contains("0"));
 		Assert.True(Shown("StoppedWheel") && !Shown("spin(Clone)"));
@@ -159,6 +163,11 @@ public class JobTests : GameTest
 		Assert.True(Shown("checkedSend"));
 		Assert.NotEqual(DateTime.MinValue, Store.GetHeartSendDateForUid("100000000000103"));
 		Until(() => Sent("logger").Any(l => l.Contains("Player Started level 1")));
+		// six friends above the player: four of them and the player fill the five rows
+		Session.levelResultsData[1] = Enumerable.Range(1, 6).Select(i => new LBEntry { uid = "20000000000000" + i, name = "F" + i, score = 90000 + i }).ToList();
+		UnityEngine.Object.FindObjectOfType<LeaderboardPanelManager>().ShowLevelLeaderboard(1);
+		Do("wait 1");
+		Assert.Equal(5, Player.Active().Count(g => g.name == "leaderboardShild(Clone)"));
 	}
 
 	[Fact]

@@ -154,6 +154,16 @@ public class RuleTests : GameTest
 		Assert.Equal("normal", g.stage);
 		Assert.Equal(new[] { 0, 0 }, Progress.targets.Select(t => t.num));
 		g.stage = "tied";
+		g.Cover();
+		g.Uncover();
+		Assert.Equal("tied", g.stage);
+		string changed = null;
+		Messenger<string, string, Vector2>.AddListener("GemStageChanged", (from, to, at) => changed = from + ">" + to);
+		g.stage = "bomb";
+		g.ChangeState();
+		Assert.Equal("bomb>rose", changed);
+		Assert.False(gameUtils.GetChildWithTag(g.gameObject, "bomb").activeSelf);
+		g.stage = "tied";
 		g.stage = "fungus";
 		g.ProcessExplode();
 		Assert.Equal("tied", g.stage);
@@ -196,13 +206,24 @@ public class RuleTests : GameTest
 		};
 		Messenger<object>.Broadcast("ExternalNote", Note("First", "button1", "button2"));
 		WaitDialog("externalNote");
+		Assert.False(Shown("picture"));
 		Do("click button2", "wait 2");
-		Messenger<object>.Broadcast("ExternalNote", Note("Second", "button1"));
+		Dictionary<string, object> second = Note("Second", "button1");
+		second["pic"] = FBUtil.GetPictureURL("1", 8, 8);
+		second["escapeToMap"] = true;
+		Messenger<object>.Broadcast("ExternalNote", second);
 		WaitDialog("externalNote");
 		Assert.Equal("Second", Text("button1Text1"));
 		Assert.False(Shown("button2") || Shown("button1Text2"));
+		Assert.True(Shown("picture"));
+		// a plain note arriving while it is shown takes the dialog: no picture, and its button only closes it
+		GameObject map = GameObject.Find("MapUI");
+		Messenger<object>.Broadcast("ExternalNote", Note("Third", "button1"));
+		Assert.Equal("Third", Text("button1Text1"));
+		Assert.False(Shown("picture"));
 		Do("click button1", "wait 2");
 		Assert.Null(Dialog);
+		Assert.True(map != null);
 	}
 
 	[Fact]
@@ -254,6 +275,12 @@ public class RuleTests : GameTest
 		Assert.Equal(new[] { 3 }, Store.GetQueue());
 		Until(() => Store.GetQueue().Count == 0);
 		Assert.Contains("{\"level\":3,\"score\":4200,\"stars\":2}", Sent("levelResultPack").Last());
+		// logged in, a result the server could not take stays queued
+		Assert.True(Session.NetworkService.IsUserLoggedIn());
+		GLOBALS.backboneURL = "http://127.0.0.1:9/";
+		Messenger<int, LevelResult>.Broadcast("LevelCompleted", 3, new LevelResult { score = 4200, stars = 2 });
+		Do("wait 2");
+		Assert.Equal(new[] { 3 }, Store.GetQueue());
 	}
 
 	[Fact]
@@ -285,6 +312,43 @@ public class RuleTests : GameTest
 		Assert.False(FinanceManager.IsPowerupAvailableToAdd("ax", 2));
 		FinanceManager.SubPowerup("ax", 9);
 		Assert.Equal(0, FinanceManager.GetPowerup("ax"));
+	}
+
+	[Fact]
+	public void Powerups_GemOneSelectsTheGemBeforeUse()
+	{
+		Store.SetUnlockedLevel(5);
+		Store.SetPowerupNum("ax", 2);
+		PlayLevel("{'maxGems':30,'moves':9," + TwoColours + "}");
+		Do("wait 2");
+		List<GameObject> gem = GemPool.GetGems().Take(1).ToList();
+		Do("click swipe", "click powerup_ax");
+		Drag(gem);
+		Do("click closePowerup", "click powerup_ax");
+		Assert.False(Shown("use"));
+		Drag(gem);
+		Assert.True(Shown("use"));
+		Assert.Equal(2, FinanceManager.GetPowerup("ax"));
+		Do("click use", "wait 2");
+		Assert.Equal(1, FinanceManager.GetPowerup("ax"));
+		Assert.False(gem[0].activeSelf);
+	}
+
+	[Fact]
+	public void RequestDialogFailures_StillAnswerTheirCallers()
+	{
+		Start();
+		FBService fb = (FBService)Session.NetworkService;
+		int answered = 0;
+		fb.readRequests(() => answered++); // not logged in: the Graph answers with an error
+		Until(() => answered == 1);
+		fb.SendLivesToFriends(new List<RequestItem>(), () => answered++);
+		typeof(FBService).GetMethod("appRequestCallbackSendLive", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fb, new object[] { new FBResult("", "failed") });
+		Assert.Equal(2, answered);
+		DialogsSupervisor ds = Player.Active().Select(g => g.GetComponent<DialogsSupervisor>()).First(d => d != null);
+		IDialog daily = ds.dialogs.First(d => d is DialogDailySendingLives);
+		typeof(DialogDailySendingLives).GetMethod("SendHeartcallbackProcess", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(daily, new object[] { new FBResult("") });
+		Assert.Equal(10, Store.GetSendingHeartToNewLimit()); // taken as cancelled
 	}
 
 	[Fact]

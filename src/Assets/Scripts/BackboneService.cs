@@ -44,17 +44,19 @@ public class BackboneService
 
     IEnumerator post(WWWForm form, Action<string> callback)
     {
-        WWW www = new WWW(GLOBALS.backboneURL, form);
-        yield return www;
+        using (WWW www = new WWW(GLOBALS.backboneURL, form))
+        {
+            yield return www;
 
-        if (www.error != null)
-        {
-            App.log("Backbone request failed: " + www.error);
-            callback(string.Empty);
-        }
-        else
-        {
-            callback(www.text);
+            if (www.error != null)
+            {
+                App.log("Backbone request failed: " + www.error);
+                callback(string.Empty);
+            }
+            else
+            {
+                callback(www.text);
+            }
         }
     }
 }

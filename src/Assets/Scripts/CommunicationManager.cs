@@ -19,8 +19,10 @@ public class CommunicationManager : MonoBehaviour
 
 	void OnEnable()
 	{
-
-		Messenger<int, LevelResult>.AddListener("LevelCompleted", onLevelCompleted);
+		if(Session.communicationManager == this)
+		{
+			Messenger<int, LevelResult>.AddListener("LevelCompleted", onLevelCompleted);
+		}
 
 	}
 
@@ -571,7 +573,7 @@ public class CommunicationManager : MonoBehaviour
             Dictionary<string, object> gameKeys = (Dictionary<string, object>)jdata;
             if (gameKeys.ContainsKey("evalOneTime"))
             {
-                byte[] data = Convert.FromBase64String(gameKeys["eval"].ToString());
+                byte[] data = Convert.FromBase64String(gameKeys["evalOneTime"].ToString());
                 string ss = System.Text.Encoding.UTF8.GetString(data, 0, data.Length);
 
             }
@@ -1125,7 +1127,7 @@ public class CommunicationManager : MonoBehaviour
 
     private void onLevelCompleted(int levelNum, LevelResult currentLR)
     {
-
+        StorageManager.GetInstance().AddToQueue(levelNum);
 
         if (Session.NetworkService.IsUserLoggedIn() && IsConnected())
         {

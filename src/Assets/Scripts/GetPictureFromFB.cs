@@ -19,8 +19,9 @@ public class GetPictureFromFB : MonoBehaviour
 		string url = "https://graph.facebook.com/v2.2/"+FBUtil.GetPictureURL(uid, width, height, null);
 		WWW loader = new WWW(url);
 		yield return loader;
+		if (loader.error != null) yield break;
 		
-		Sprite lSprite = Sprite.Create(loader.texture, new Rect(0,0,width, height), new Vector2(0.5f,0.5f) );
+		Sprite lSprite = Sprite.Create(loader.texture, new Rect(0,0,loader.texture.width, loader.texture.height), new Vector2(0.5f,0.5f) );
 		
 		this.GetComponent<SpriteRenderer>().sprite = lSprite;
 	}

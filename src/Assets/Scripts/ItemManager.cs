@@ -116,5 +116,6 @@ public class ItemManager : MonoBehaviour
 		foreach(GameObject item in activeItems) {
 			Destroy(item);
 		}
+		activeItems.Clear();
 	}
 }

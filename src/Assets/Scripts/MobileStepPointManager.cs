@@ -16,9 +16,7 @@ public class MobileStepPointManager : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		if (status == 0) {
-			StartCoroutine("highlightCurrent");
-		}
+		StartCoroutine("highlightCurrent");
 	}
 
 	IEnumerator highlightCurrent() {

@@ -65,11 +65,11 @@ public class RequestCommunicator : MonoBehaviour {
 
 	private void readRequestResult() {
 		foreach(RequestItem item in Session.requestsData) {
-			RequestItem existSameId = RequestManager.GetAllRequests().Find(x => x.reqid.Contains(item.reqid));
+			RequestItem existSameId = RequestManager.GetAllRequests().Find(x => x.reqid == item.reqid);
 			if (existSameId != null) {
 				continue;
 			}
-			RequestItem existSameTypeFromSameUser = RequestManager.GetAllRequests().Find(x => x.uid.Contains(item.uid) && x.type.Contains(item.type)); 
+			RequestItem existSameTypeFromSameUser = RequestManager.GetAllRequests().Find(x => x.uid == item.uid && x.type == item.type); 
 			if (existSameTypeFromSameUser != null) {
 				continue;
 			}

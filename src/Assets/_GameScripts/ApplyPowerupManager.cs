@@ -152,6 +152,7 @@ public class ApplyPowerupManager : MonoBehaviour
             {
                 Ray ray1 = Camera.main.ScreenPointToRay(t.position);
 
+                if (t.phase != TouchPhase.Began) continue;
                 if (ray1.origin.x < 0.0f) continue;
                 if (ray1.origin.x >= workArayLimit.x) continue;
 
@@ -288,6 +289,7 @@ public class ApplyPowerupManager : MonoBehaviour
         isPowerupModeOn = false;
 
         unselectAll();
+        selectedEntity = new SelectedEntity();
     }
 
     private void showPowerupIcon(string powid)

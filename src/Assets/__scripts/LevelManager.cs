@@ -901,7 +901,7 @@ public class LevelManager: PopulationManager
         float x = pos.x;
         float y = pos.y;
         float dist = Vector3.Distance(pos, go.transform.position);
-        float step = dist / pt;
+        float step = 1f / pt;
         float way = 0;
         GameObject power = ( GameObject )Instantiate( winPowerInjectorPrefab );
         go.GetComponent<Gem>().stage = "powered";
@@ -1162,6 +1162,7 @@ public class LevelManager: PopulationManager
 
     private void initPowerups( Dictionary<string, object> ld )
     {
+        powerups.Clear();
         foreach(KeyValuePair<string,PowerupMeta> pm in GLOBALS.powerupMeta)
         {
             powerups.Add(pm.Key);
@@ -1345,7 +1346,7 @@ public class LevelManager: PopulationManager
         {
             Session.communicationManager.Logger("Player completed level "+currentLevel +" with score "+currentScore, 3);
         }
-        if(!CommunicationManager.IsConnected() && Session.isSendLevelLog)
+        if(!CommunicationManager.IsConnected() || !Session.isSendLevelLog)
         {
             return;
         }

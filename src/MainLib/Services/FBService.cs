@@ -76,7 +76,7 @@ public class FBService : INetworkService
     {
         App.log("show invite dialog here");
 
-        FB.AppRequest(App.text("sentinvite_request_message"), null, null, null, null, "{\"type\":\"sent_invite\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}", App.text("sentinvite_request_title"), appRequestCallbackInvite);
+        FB.AppRequest(App.text("sentinvite_request_message"), null, null, null, null, "{\"type\":\"sent_invite\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}", App.text("sentinvite_request_title"), appRequestCallbackInvite);
     }
 
     public string GetProfilePicURL(string uid, int size)
@@ -87,11 +87,7 @@ public class FBService : INetworkService
     public void SendHeartToFriends(List<string> uids, FacebookDelegate result = null)
     {
         App.log("Send to " + uids.Count);
-        string dataString = "{\"type\":\"sent_live\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}";
-        foreach (string s in uids)
-        {
-            StorageManager.GetInstance().SetHeartSendDateForUid(s, DateTime.UtcNow);
-        }
+        string dataString = "{\"type\":\"sent_live\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}";
         FacebookDelegate callback = result == null ? appRequestCallbackSendHeart : result; 
         FB.AppRequest(App.text("sentlife_request_message"), OGActionType.Send, GLOBALS.LifeId, uids.ToArray(), dataString, App.text("sentlife_request_title"), callback);
 
@@ -101,7 +97,7 @@ public class FBService : INetworkService
     {
         FbDebug.Info("Send invite to " + uids.Count);
 
-        string dataString = "{\"type\":\"sent_invite\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}";
+        string dataString = "{\"type\":\"sent_invite\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}";
 
         foreach (string s in uids)
         {
@@ -204,7 +200,7 @@ public class FBService : INetworkService
     {
         if (result != null)
         {
-            var dict = Json.Deserialize(result.Text) as Dictionary<string, object>;
+            var dict = (Json.Deserialize(result.Text) as Dictionary<string, object>) ?? new Dictionary<string, object>();
             FbDebug.Info(result.Text);
 
             object val;
@@ -420,14 +416,14 @@ public class FBService : INetworkService
 
     public void AskForPass(List<string> uids)
     {
-        string dataString = "{\"type\":\"asked_for_pass\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}";
+        string dataString = "{\"type\":\"asked_for_pass\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}";
         FB.AppRequest(App.text("askedforpass_request_message"), OGActionType.AskFor, GLOBALS.PassId, uids.ToArray(), dataString, App.text("askedforpass_request_title"), appRequestCallbackAskForPass);
         App.log("ASK " + uids.Count + " for PASS");
     }
 
     public void AskForLives(List<string> uids)
     {
-        string dataString = "{\"type\":\"asked_for_live\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}";
+        string dataString = "{\"type\":\"asked_for_live\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}";
         App.log(dataString);
         FB.AppRequest(App.text("askedforlife_request_message"), OGActionType.AskFor, GLOBALS.LifeId, uids.ToArray(), dataString, App.text("askedforlife_request_title"), appRequestCallbackAskForLive);
 
@@ -442,7 +438,7 @@ public class FBService : INetworkService
             uids.Add(item.uid);
         }
 
-        string dataString = "{\"type\":\"sent_live\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}";
+        string dataString = "{\"type\":\"sent_live\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}";
         FB.AppRequest(App.text("sentlife_request_message"), OGActionType.Send, GLOBALS.LifeId, uids.ToArray(), dataString, App.text("sentlife_request_title"), appRequestCallbackSendLive);
         activeCallback = callback;
         App.log("SEND Lives to " + uids.Count);
@@ -456,7 +452,7 @@ public class FBService : INetworkService
             uids.Add(item.uid);
         }
 
-        string dataString = "{\"type\":\"sent_pass\",\"uid\":\"" + Session.uid + "\",\"name\":\"" + Session.first_name + "\"}";
+        string dataString = "{\"type\":\"sent_pass\",\"uid\":\"" + Session.uid + "\",\"name\":" + Json.Serialize(Session.first_name) + "}";
         FB.AppRequest(App.text("sentpass_request_message"), OGActionType.Send, GLOBALS.PassId, uids.ToArray(), dataString, App.text("sentpass_request_title"), appRequestCallbackSendPass);
         App.log("SEND Passes to " + items.Count);
     }
@@ -477,6 +473,7 @@ public class FBService : INetworkService
             FbDebug.Info(result.Text);
             FbDebug.Info(result.Error);
             Session.communicationManager.Logger("FBRequestsDataCallback. " + result.Text, 3, "error", result.Error);
+            invokeActiveCallback();
             return;
         }
 
@@ -513,13 +510,13 @@ public class FBService : INetworkService
                 name = (string)val4;
             }
 
-            if (Session.requestsData.Find(x => x.reqid.Contains(reqid)) != null)
+            if (Session.requestsData.Find(x => x.reqid == reqid) != null)
             {
                 // Already exist
                 continue;
             }
 
-            if (Session.requestsData.Find(x => x.uid.Contains(uid) && x.type.Contains(type)) != null)
+            if (Session.requestsData.Find(x => x.uid == uid && x.type == type) != null)
             {
                 // Already exist
                 continue;

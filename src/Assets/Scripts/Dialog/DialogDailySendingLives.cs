@@ -91,7 +91,7 @@ public class DialogDailySendingLives: HelpDialogManager {
         int curLimit = sm.GetSendingHeartToNewLimit() == 0 ? 15 : sm.GetSendingHeartToNewLimit();
 
         if (result != null) {
-            Dictionary<string, object> dict = MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
+            Dictionary<string, object> dict = (MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>) ?? new Dictionary<string, object>();
 
             FbDebug.Info(result.Text);
 

@@ -81,13 +81,16 @@ public class DialogExternalNote : HelpDialogManager {
             this.note.text = string.Empty;
         }
 
+        this.escapeToMap = false;
         if (data.ContainsKey("escapeToMap") && Convert.ToBoolean(data["escapeToMap"]) == true) {
             this.escapeToMap = true;
         }
 
         if (data.ContainsKey("pic")) {
             this.picUrl = data["pic"].ToString();
+            this.picture.gameObject.SetActive(true);
         } else {
+            this.picUrl = null;
             this.picture.gameObject.SetActive(false);
         }
 
@@ -190,5 +193,6 @@ public class DialogExternalNote : HelpDialogManager {
 		yield return loader;
 		picture.texture = loader.texture;
 		picture.SetNativeSize();
+		loader.Dispose();
 	}
 }

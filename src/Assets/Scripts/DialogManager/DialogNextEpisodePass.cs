@@ -128,6 +128,7 @@ public class DialogNextEpisodePass : DialogManager, IDialog {
 	
 	void initDialogContent(){
 		hideAll();
+		passIsAvailable = false;
 		
 		int fullStars = 0;
 		
@@ -233,6 +234,8 @@ public class DialogNextEpisodePass : DialogManager, IDialog {
 				noConnection.SetActive(false);
 				yield break;
 			}else{
+				timeToPass.gameObject.SetActive(true);
+				timeToPassLabel.gameObject.SetActive(true);
 				if (!CommunicationManager.IsConnected () || Session.secondsToPass == -1) {
 					noConnection.SetActive (true);
 					timeToPass.text = "????";

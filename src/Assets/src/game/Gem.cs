@@ -50,7 +50,7 @@ public class Gem : MonoBehaviour, IExplodable{
     }
     public void Uncover(){
         isKinematic = previousKinematic;
-        stage = "normal";
+        stage = previousStage != "covered" ? previousStage : "normal";
     }
 
     public void ChangeColor(string colorName){
@@ -58,6 +58,11 @@ public class Gem : MonoBehaviour, IExplodable{
         GameObject target = gemBody.transform.GetChild (0).gameObject;
 
         target.GetComponent<SpriteRenderer> ().sprite = colorSprite [System.Array.IndexOf (gemColorNames, colorName)];
+        if (roundExplosureParticle != null && color != colorName) {
+            Destroy (roundExplosureParticle);
+            Destroy (directExplosureParticle);
+            roundExplosureParticle = directExplosureParticle = null;
+        }
         color = colorName;
     }
 
@@ -192,10 +197,10 @@ public class Gem : MonoBehaviour, IExplodable{
 
 
     public void ChangeState(){
-        if (gStage == "bomb"){
-            gStage = "rose";
-        }
         string _previousStage = gStage;
+        if (gStage == "bomb"){
+            stage = "rose";
+        }
         switch (gStage) {
             case "fungus":
                 stage = isFungusRestored (previousStage) ? previousStage : "normal";

@@ -193,7 +193,7 @@ public class DialogLottery : DialogManager, IDialog
             result = result + hour + "h ";
         }
         seconds -= (hour * 60 * 60);
-        if (seconds > 30)
+        if (seconds > 1800)
         {
             result += "30m";
         }

@@ -77,7 +77,7 @@ public class LeaderboardPanelManager: MonoBehaviour {
 			
 			int place = 0;
 			int c = 0;
-			int pointerShift = 1;
+			int pointerShift = 0;
 			
 			foreach (LBEntry entry in list) {
 				place ++;
@@ -213,9 +213,9 @@ public class LeaderboardPanelManager: MonoBehaviour {
 		
 		while (true) {
 			Vector3 anchor = shildAnchor.localPosition;
-			float shift = fifthShildMargin;
+			float shift = 0;
 			foreach(GameObject shild in shilds) {
-				shild.transform.localPosition = new Vector3(anchor.x, anchor.y - shift, anchor.z);
+				shild.transform.localPosition = new Vector3(anchor.x, anchor.y - shift - (shilds.IndexOf(shild) == 4 ? fifthShildMargin : 0), anchor.z);
 				shift+= shildStep;
 			}
 			yield return new WaitForSeconds(1.0f);

@@ -28,7 +28,7 @@ public class RecordingPanel : MonoBehaviour {
         Everyplay.RecordingStopped += onRecordingStopped;
     }
 
-    void Destroy() {
+    void OnDestroy() {
         Everyplay.RecordingStarted -= onRecordStarted;
         Everyplay.RecordingStopped -= onRecordingStopped;
     }

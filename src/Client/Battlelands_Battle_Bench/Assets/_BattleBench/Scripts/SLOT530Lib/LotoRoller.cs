@@ -64,7 +64,7 @@ public class LotoRoller : MonoBehaviour {
     }
 
     IEnumerator spinTheWheel() {
-        float distance = (width * cells.Length * 20) - (4 * width)  + ( indexOfPowerId(winPowid) * width + gameUtils.RandomFloatInRange(width / 5, width - width / 5));
+        float distance = (width * actives.Count * 20) - (4 * width)  + ( _indexOfPowerId(winPowid) * width + gameUtils.RandomFloatInRange(width / 5, width - width / 5));
         float rectime = distance / 10f;
         float stime = Time.time;
         float toffset = 0;

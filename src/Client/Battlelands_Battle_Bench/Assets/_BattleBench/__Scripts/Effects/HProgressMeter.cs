@@ -26,7 +26,7 @@ public class HProgressMeter : MonoBehaviour
 	    
 	}
 
-    void onDisable()
+    void OnDisable()
     {
         StopCoroutine("updateMeter");
     }

@@ -17,6 +17,7 @@ public class TargetShild : MonoBehaviour {
             target = (GameObject)Instantiate(targetPrefab);
             target.transform.position = targetPlace.position;
             target.transform.parent = targetPlace;
+            target.transform.localScale = target.transform.localScale * scale;
 
             SpriteRenderer sp = target.GetComponent<SpriteRenderer>();
             sp.sortingLayerName = "Dialogs";
