@@ -84,13 +84,13 @@ public class HeartMeter : MonoBehaviour {
 
 	void updateMeter(){
 		float newScale = maxscale / 100.0f * pers;
-		float newPower = minpoint + (maxpoint - minpoint) * pers / 100.0f;
+		float newMiddleX = minpoint + (maxpoint - minpoint) * pers / 100.0f;
 
 		float newR = min_r + (max_r - min_r) * pers / 100.0f;
 
 		hmiddle.transform.localScale = new Vector3 (newScale, 1.0f, 1.0f);
 		
-		hmiddle.transform.localPosition = new Vector3 (newPower, hmiddle.transform.localPosition.y, hmiddle.transform.localPosition.z);
+		hmiddle.transform.localPosition = new Vector3 (newMiddleX, hmiddle.transform.localPosition.y, hmiddle.transform.localPosition.z);
 		
 		hright.transform.localPosition = new Vector3(newR, hright.transform.localPosition.y, hright.transform.localPosition.z);
 

@@ -12,7 +12,7 @@ public class FBCanvasManager : MonoBehaviour
 
     void OnEnable()
     {
-        Messenger<int>.AddListener("LevelStarted", onLeverStarted);
+        Messenger<int>.AddListener("LevelStarted", onLevelStarted);
         Messenger.AddListener("ReloadMap", onReloadMap);
         Messenger<int, LevelResult>.AddListener("LevelCompleted", onLevelCompleted);
         Messenger<string>.AddListener("ShowWebAlert", onShowWebAlert);
@@ -22,7 +22,7 @@ public class FBCanvasManager : MonoBehaviour
 
     void OnDisable()
     {
-        Messenger<int>.RemoveListener("LevelStarted", onLeverStarted);
+        Messenger<int>.RemoveListener("LevelStarted", onLevelStarted);
         Messenger.RemoveListener("ReloadMap", onReloadMap);
         Messenger<int, LevelResult>.RemoveListener("LevelCompleted", onLevelCompleted);
         Messenger<string>.RemoveListener("ShowWebAlert", onShowWebAlert);
@@ -94,7 +94,7 @@ public class FBCanvasManager : MonoBehaviour
         replaceCanvasCode("action=map");
     }
 
-    void onLeverStarted(int level)
+    void onLevelStarted(int level)
     {
         string dp = "action=levelBegin&level=" + level;
         replaceCanvasCode(dp);

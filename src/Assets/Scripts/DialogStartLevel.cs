@@ -36,9 +36,9 @@ public class DialogStartLevel : DialogManager, IDialog {
 		playButton = initButton(playButton, playButtonPrefab, playButtonPlace, this.ButtonClicked);
         checkButton = initButton(checkButton, CheckButtonPrefab, checkerButtonPlace, this.ButtonClicked);
 	    
-	    bool enabled = EveryPlayManager.isEveryPlayEnabled();
+	    bool everyPlayEnabled = EveryPlayManager.isEveryPlayEnabled();
 	    
-	    if(enabled){
+	    if(everyPlayEnabled){
             if (StorageManager.GetInstance().IsRecordEnabled())
             {
                 checkButton.GetComponent<ControlButtonManager>().SetStatus(ButtonStatus.Selected);

@@ -13,7 +13,7 @@ public class FeedbackBar : MonoBehaviour
     public GameObject spotPrefab;
 
     public int currentPos;
-    int cursorOvenNum = 0;
+    int cursorOverNum = 0;
     public bool isSet;
     List<GameObject> spots = new List<GameObject>();
 
@@ -64,7 +64,7 @@ public class FeedbackBar : MonoBehaviour
         if (kind == 0) {
             if (isDragging) {
                 pointer.SetActive(true);
-                cursorOvenNum = orderNum;
+                cursorOverNum = orderNum;
                 pointerTo(orderNum);
             }
         } else if (kind == 1) {
@@ -73,9 +73,9 @@ public class FeedbackBar : MonoBehaviour
             }
         } else if (kind == 2) {
             isDragging = true;
-            currentPos = cursorOvenNum;
+            currentPos = cursorOverNum;
         } else if (kind == 3) {
-            currentPos = cursorOvenNum;
+            currentPos = cursorOverNum;
             isDragging = false;
             isSet = true;
         }

@@ -5,7 +5,7 @@ public class FeedbackBarSpot : MonoBehaviour
 {
     private GameObject pointer;
     private Action<int, int> callback;
-    private int onum = 0;
+    private int orderNum = 0;
 
     // Use this for initialization
     void Start()
@@ -25,27 +25,27 @@ public class FeedbackBarSpot : MonoBehaviour
 
     public void SetOrderNum(int num)
     {
-        onum = num;
+        orderNum = num;
     }
 
     void OnMouseEnter()
     {
-        callback(0, onum);
+        callback(0, orderNum);
     }
 
     void OnMouseUpAsButton()
     {
-        callback(2, onum);
+        callback(2, orderNum);
     }
 
     void OnMouseUp()
     {
-        callback(3, onum);
+        callback(3, orderNum);
     }
 
     void OnMouseExit()
     {
-        callback(1, onum);
+        callback(1, orderNum);
     }
 
 

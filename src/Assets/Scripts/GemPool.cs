@@ -153,7 +153,7 @@ public class GemPool : MonoBehaviour
 			if (onlyChainable) {
 				if(!gemScript.isMatchabgeWithGem(hostGem)) continue;
 				
-				if(!hostGem.isSConnectable()) continue;
+				if(!hostGem.isConnectable()) continue;
 			}
 			
 			neighbours.Add(gem);
@@ -178,8 +178,8 @@ public class GemPool : MonoBehaviour
 		
 		while(maxAttempts-- > 0) {
 			List<GameObject> foundGems = gemPool.ToArray().Cast<GameObject>().Select(go => go.GetComponent<Gem>()).
-				Where(gem2 => (gem2.color == color || color == string.Empty) && (gem2.stage == stage || stage == string.Empty) 
-				&& gem2.transform.localPosition.y < 5f).Select(gem2 => gem2.gameObject).ToList();
+				Where(gem => (gem.color == color || color == string.Empty) && (gem.stage == stage || stage == string.Empty) 
+				&& gem.transform.localPosition.y < 5f).Select(gem => gem.gameObject).ToList();
 			
 			if (foundGems.Count == 0) {
 				return null;

@@ -48,11 +48,11 @@ public class ItemManager : MonoBehaviour
 		
 		foreach(Transform t in itemZone.transform) {
 			
-			IExplodable ites = (IExplodable)t.gameObject.GetComponent(typeof(IExplodable));
-			if ((object)ites == null)
+			IExplodable explodable = (IExplodable)t.gameObject.GetComponent(typeof(IExplodable));
+			if ((object)explodable == null)
 				continue;
 			
-			if(ites.isExplodeSensible() && ites.isInContectWith(go))
+			if(explodable.isExplodeSensible() && explodable.isInContectWith(go))
 				items.Add(t.gameObject);
 		}
 		return items.ToArray();

@@ -288,7 +288,7 @@ public class StorageManager
 
     //--- bonus life, eval code, external values
 
-    public void SetSBonusId(string id)
+    public void SetBonusId(string id)
     {
         setString("bonusId", id);
     }

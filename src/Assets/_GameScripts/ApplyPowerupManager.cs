@@ -35,7 +35,7 @@ public class ApplyPowerupManager : MonoBehaviour
 
     SelectedEntity selectedEntity = new SelectedEntity();
 
-    Vector2 workArayLimit = new Vector2(4.2f, 5.2f);
+    Vector2 workAreaLimit = new Vector2(4.2f, 5.2f);
 
     void Awake()
     {
@@ -154,10 +154,10 @@ public class ApplyPowerupManager : MonoBehaviour
 
                 if (t.phase != TouchPhase.Began) continue;
                 if (ray1.origin.x < 0.0f) continue;
-                if (ray1.origin.x >= workArayLimit.x) continue;
+                if (ray1.origin.x >= workAreaLimit.x) continue;
 
                 if (ray1.origin.y < 0.0f) continue;
-                if (ray1.origin.y >= workArayLimit.y) continue;
+                if (ray1.origin.y >= workAreaLimit.y) continue;
 
                 origin = ray1.origin;
             }

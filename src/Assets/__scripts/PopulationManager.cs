@@ -242,7 +242,7 @@ public class PopulationManager : MonoBehaviour
         {
             chain.Clear();
             GameObject go = gemAt( p );
-            if( go != null && go.GetComponent<Gem>().isSConnectable() )
+            if( go != null && go.GetComponent<Gem>().isConnectable() )
             {
                 chain.Add( go );
                 lineDrawer.drawLine( chain );

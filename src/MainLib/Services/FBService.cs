@@ -400,13 +400,13 @@ public class FBService : INetworkService
         Session.AllFriendsData = new List<FriendsData>();
         var data = FBUtil.DeserializeJSONAllFriends(result.Text);
 
-            double uid;
+            double numericId;
         foreach (Dictionary<string, object> dict in data)
         {
             Session.AllFriendsData.Add(new FriendsData()
             {
                 first_name = dict["first_name"].ToString(),
-                isPlayer = double.TryParse(dict["id"].ToString(), out uid),
+                isPlayer = double.TryParse(dict["id"].ToString(), out numericId),
                 uid = dict["id"].ToString(),
                 picture_url = FBUtil.DeserializePictureURLObject(dict["picture"])
             });
@@ -481,33 +481,33 @@ public class FBService : INetworkService
 
         var dict = Json.Deserialize(result.Text) as Dictionary<string, object>;
 
-        var val = (List<object>)dict["data"];
+        var requests = (List<object>)dict["data"];
 
 
-        foreach (var item in val)
+        foreach (var item in requests)
         {
             string reqid = (string)(((Dictionary<string, object>)item)["id"]);
 
-            var dict2 = Json.Deserialize((string)(((Dictionary<string, object>)item)["data"])) as Dictionary<string, object>;
+            var requestData = Json.Deserialize((string)(((Dictionary<string, object>)item)["data"])) as Dictionary<string, object>;
 
             string type = string.Empty;
             string uid = string.Empty;
             string name = string.Empty;
 
-            object val2;
-            object val3;
-            object val4;
-            if (dict2.TryGetValue("type", out val2))
+            object typeValue;
+            object uidValue;
+            object nameValue;
+            if (requestData.TryGetValue("type", out typeValue))
             {
-                type = (string)val2;
+                type = (string)typeValue;
             }
-            if (dict2.TryGetValue("uid", out val3))
+            if (requestData.TryGetValue("uid", out uidValue))
             {
-                uid = (string)val3;
+                uid = (string)uidValue;
             }
-            if (dict2.TryGetValue("name", out val4))
+            if (requestData.TryGetValue("name", out nameValue))
             {
-                name = (string)val4;
+                name = (string)nameValue;
             }
 
             if (Session.requestsData.Find(x => x.reqid == reqid) != null)

@@ -114,7 +114,7 @@ public class DialogExtraHeart :  DialogManager, IDialog
         Session.BackboneService.Send(new PostPackData { actionId = "bonusLife", data = jsonResult }, sendingCallback);
 
         
-        StorageManager.GetInstance().SetSBonusId(Session.bonusCode);
+        StorageManager.GetInstance().SetBonusId(Session.bonusCode);
         Session.bonusLevel = -1;
 
         StartCoroutine("showSending");

@@ -64,7 +64,7 @@ public class DialogLevelFailed :  DialogManager, IDialog
     public override void Activate(System.Action<string> callback)
     {
         base.Activate(callback);   
-        StartCoroutine("brakeHeart");
+        StartCoroutine("breakHeart");
         if (EveryPlayManager.isEveryPlayEnabled()) {
 
             if (Everyplay.IsRecording() || Everyplay.IsPaused()) {
@@ -86,7 +86,7 @@ public class DialogLevelFailed :  DialogManager, IDialog
     }
     
 
-    private IEnumerator brakeHeart()
+    private IEnumerator breakHeart()
     {
         yield return new WaitForSeconds(1.2f);
         heartWhole.SetActive(false);

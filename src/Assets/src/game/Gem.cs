@@ -125,7 +125,7 @@ public class Gem : MonoBehaviour, IExplodable{
     public bool isShufflable(){
         return !isKinematic && ((gStage == "normal") || gStage == "tied" || gStage == "powered" || gStage == "rose" || gStage == "hearted" || gStage == "bomb" || gStage == "super" || gStage == "rainbow");
     }
-    public bool isSConnectable(){
+    public bool isConnectable(){
         return gStage == "normal" || gStage == "tied" || gStage == "powered" || gStage == "gybrid" || gStage == "rose" || gStage == "hearted" || gStage == "bomb" || gStage == "super" || gStage == "rainbow";
 
     }
@@ -225,7 +225,7 @@ public class Gem : MonoBehaviour, IExplodable{
 
     // used for hint
     public bool isMatchColor(string value){
-        if (!isSConnectable ())
+        if (!isConnectable ())
             return false;
         
         if (value == "any") {
@@ -239,10 +239,10 @@ public class Gem : MonoBehaviour, IExplodable{
     // result will be same when come and go
     // so use isMatchColor
     public bool isMatchabgeWithGem(Gem target){
-        if (color == "any" && isSConnectable() && target.isSConnectable()) {
+        if (color == "any" && isConnectable() && target.isConnectable()) {
             return true;
         }   
-        if (target.color == "any" && isSConnectable() && target.isSConnectable()) {
+        if (target.color == "any" && isConnectable() && target.isConnectable()) {
             return true;
         }      
         if (target.stage == "super" && stage != "fungus"){

@@ -59,11 +59,11 @@ public class MobileProgressPanel : MonoBehaviour, IHUDPanel
 		if(currentStars != lpd.stars)
 		{
 			currentStars = lpd.stars;
-			updateStarts(lpd.stars);
+			updateStars(lpd.stars);
 		}
 	}
 
-	void updateStarts(int num)
+	void updateStars(int num)
 	{
 	
 		if(num == 0)

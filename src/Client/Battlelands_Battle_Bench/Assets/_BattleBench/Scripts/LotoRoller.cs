@@ -44,7 +44,7 @@ public class LotoRoller : MonoBehaviour {
         boxes.Add(go);
     }
 
-    private int _indexOfPowerId(string winPowid) {
+    private int indexOfActivePowerId(string winPowid) {
         int i = 0;
         foreach(KeyValuePair<string, int> el in actives) {
             if (el.Key == winPowid)
@@ -64,7 +64,7 @@ public class LotoRoller : MonoBehaviour {
     }
 
     IEnumerator spinTheWheel() {
-        float distance = (width * actives.Count * 20) - (4 * width)  + ( _indexOfPowerId(winPowid) * width + gameUtils.RandomFloatInRange(width / 5, width - width / 5));
+        float distance = (width * actives.Count * 20) - (4 * width)  + ( indexOfActivePowerId(winPowid) * width + gameUtils.RandomFloatInRange(width / 5, width - width / 5));
         float rectime = distance / 10f;
         float stime = Time.time;
         float toffset = 0;
@@ -82,10 +82,10 @@ public class LotoRoller : MonoBehaviour {
         current = showCurrentWheel();
         Sound.Play("slotStops", 1f);
 
-        StartCoroutine( grantThePrice(current));
+        StartCoroutine( grantThePrize(current));
     }
 
-    IEnumerator grantThePrice(string current)
+    IEnumerator grantThePrize(string current)
     {
         StorageManager sm = StorageManager.GetInstance();
         if (current != "jackpot")
