@@ -307,68 +307,68 @@ public class CommunicationManager : MonoBehaviour
         {
             if (viewDict.ContainsKey("getFriendsData"))
             {
-                receiveFriendsDataResponse((object)viewDict["getFriendsData"]);
+                receiveFriendsDataResponse(viewDict["getFriendsData"]);
             }
 
             if (viewDict.ContainsKey("unibillReceipts"))
             {
-                receiveReceiptsResponse((object)viewDict["unibillReceipts"]);
+                receiveReceiptsResponse(viewDict["unibillReceipts"]);
             }
 
             if (viewDict.ContainsKey("getLevelResults"))
             {
-                receiveLevelDataResponse((object)viewDict["getLevelResults"]);
+                receiveLevelDataResponse(viewDict["getLevelResults"]);
             }
 
             if (viewDict.ContainsKey("levelResultPack"))
             {
-                levelResultResponse((object)viewDict["levelResultPack"]);
+                levelResultResponse(viewDict["levelResultPack"]);
             }
 
             if (viewDict.ContainsKey("syncPlayedLevels"))
             {
-                syncPlayedLevelsResponse((object)viewDict["syncPlayedLevels"]);
+                syncPlayedLevelsResponse(viewDict["syncPlayedLevels"]);
             }
 
             if (viewDict.ContainsKey("syncPassedBlocks"))
             {
-                syncPassedBlocksResponse((object)viewDict["syncPassedBlocks"]);
+                syncPassedBlocksResponse(viewDict["syncPassedBlocks"]);
             }
 
             if (viewDict.ContainsKey("syncPassTime"))
             {
-                syncPassTimeResponse((object)viewDict["syncPassTime"]);
+                syncPassTimeResponse(viewDict["syncPassTime"]);
             }
 
             if (viewDict.ContainsKey("syncLT"))
             {
-                syncLotoTime((object)viewDict["syncLT"]);
+                syncLotoTime(viewDict["syncLT"]);
             }
 
             if (viewDict.ContainsKey("syncLevelsConfig"))
             {
-                syncLevelsConfig((object)viewDict["syncLevelsConfig"]);
+                syncLevelsConfig(viewDict["syncLevelsConfig"]);
             }
 
             if (viewDict.ContainsKey("askForConfig"))
             {
-                setUpGameConfig((object)viewDict["askForConfig"]);
+                setUpGameConfig(viewDict["askForConfig"]);
             }
 
             if (viewDict.ContainsKey("extChange"))
             {
-                externalChange((object)viewDict["extChange"]);
+                externalChange(viewDict["extChange"]);
             }
 
             if (viewDict.ContainsKey("externalNote"))
             {
-                Messenger<object>.Broadcast("ExternalNote", (object)viewDict["externalNote"]);
+                Messenger<object>.Broadcast("ExternalNote", viewDict["externalNote"]);
             }
 
 
             if (viewDict.ContainsKey("replacePlayer"))
             {
-                performActualPlayerReplacement((object)viewDict["replacePlayer"]);
+                performActualPlayerReplacement(viewDict["replacePlayer"]);
             }
 
 
@@ -980,7 +980,7 @@ public class CommunicationManager : MonoBehaviour
         List<object> val = (List<object>)fds;
         foreach (Dictionary<string, object> row in val)
         {
-            string uid = (string)row["uid"].ToString();
+            string uid = row["uid"].ToString();
             int unlockedLevel = Convert.ToInt16(row["unlockedLevel"]);
             DateTime last_visit = Convert.ToDateTime((string)row["last_visit"]);
 

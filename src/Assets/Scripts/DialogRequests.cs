@@ -89,7 +89,7 @@ public class DialogRequests : ScrolledSelector {
             }
         }
         if (askedForLiveReqs.Count > 0) {
-            Session.NetworkService.SendLivesToFriends(askedForLiveReqs, new Action(sendPasses));
+            Session.NetworkService.SendLivesToFriends(askedForLiveReqs, sendPasses);
         } else {
             sendPasses();
         }

@@ -17,7 +17,7 @@ public class DialogUnderContruction: HelpDialogManager {
 
     public DialogUnderContruction()
 	{
-        DialogConfData conf = new DialogConfData
+        dconf = new DialogConfData
         {
            name = "underConstruction",
            onScene = new List<string>() {"level"},
@@ -43,7 +43,6 @@ public class DialogUnderContruction: HelpDialogManager {
               },
 		   }
         };
-        dconf = conf;
 	}
 
 	public void buttonClick(string name)

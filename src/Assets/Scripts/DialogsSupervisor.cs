@@ -104,23 +104,17 @@ public class DialogsSupervisor : MonoBehaviour
 
     private void onExternalNote(object data)
     {
-        object paramObject = (object) data;
-
-        onMessage("ExternalNote", 0, 0, string.Empty, paramObject);
+        onMessage("ExternalNote", 0, 0, string.Empty, data);
     }
 
     private void onDisabledPowerup(object data)
     {
-        object paramObject = (object) data;
-
-        onMessage("DisabledPowerup", 0, 0, string.Empty, paramObject);
+        onMessage("DisabledPowerup", 0, 0, string.Empty, data);
     }
 
     private void onBuyPowerup(object data)
     {
-        object paramObject = (object) data;
-
-        onMessage("BuyPowerup", 0, 0, string.Empty, paramObject);
+        onMessage("BuyPowerup", 0, 0, string.Empty, data);
     }
 
     private void onExtraHeart()

@@ -88,7 +88,7 @@ public class HUDManager : MonoBehaviour
 	private void onTargetInvolved(TargetData td, Vector2 targetPos) {
 		
 		foreach(TargetData hudtd in targets) {
-			if ((object)hudtd == (object)td) {
+			if (hudtd == td) {
 				HUDPanel.ProcessTarget(td, targetPos);
 			}
 		}

@@ -49,7 +49,7 @@ public class ItemManager : MonoBehaviour
 		foreach(Transform t in itemZone.transform) {
 			
 			IExplodable explodable = (IExplodable)t.gameObject.GetComponent(typeof(IExplodable));
-			if ((object)explodable == null)
+			if (explodable == null)
 				continue;
 			
 			if(explodable.isExplodeSensible() && explodable.isInContectWith(go))

@@ -38,7 +38,7 @@ public class DialogBomb : DialogManager, IDialog
 
     public DialogBomb()
     {
-        DialogConfData dc = new DialogConfData
+        dconf = new DialogConfData
         {
             name = "bombAlert",
             onScene = new List<string>() { "level" },
@@ -53,8 +53,6 @@ public class DialogBomb : DialogManager, IDialog
                 { "buy",  new List<string> { "closeDialog", "sendMessage"} }
             }
         };
-
-        dconf = dc;
     }
 
     void Awake()

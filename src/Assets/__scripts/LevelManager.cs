@@ -714,8 +714,7 @@ public class LevelManager: PopulationManager
         
         foreach( GameObject cgem in coveredGems )
         {
-            List < GameObject > exclude = assignedTarget;
-            GameObject ngem = GemPool.GetRandomGem("normal", string.Empty, false, exclude );
+            GameObject ngem = GemPool.GetRandomGem("normal", string.Empty, false, assignedTarget );
             if(ngem == null )
             {
                 continue;
@@ -1023,7 +1022,7 @@ public class LevelManager: PopulationManager
                 sum += StorageManager.GetInstance().GetBlockStarsNum(i);
             }
             Debug.Log("LevelManager: report overall stars:"+sum+" to Amazon");
-            Social.ReportScore( (long)sum, GLOBALS.amazonLeaderboardStarsID, amazonReportScoreCallback);
+            Social.ReportScore( sum, GLOBALS.amazonLeaderboardStarsID, amazonReportScoreCallback);
         }
         
         sendLevelLog();
@@ -1352,7 +1351,7 @@ public class LevelManager: PopulationManager
         }
         
         string result = success ? "1" : "0";
-        int tm = success ? totalMovesCounter : totalMovesCounter;
+        int tm = totalMovesCounter;
         
         string customParams = "{\"totalMoves\":"+tm+",\"level\":"+currentLevel+",\"result\":"+result+",\"score\":"+currentScore+",\"pscore\":"+pureScore+"}";        
 

@@ -115,11 +115,10 @@ public class FBService : INetworkService
         string link = App.vary("level_compl_img", out img);
 
         string stars = levelResult.stars == 1 ? levelResult.stars + " star" : levelResult.stars + " stars";
-        string s = "feed_level_complete_link_caption";
         Dictionary<string, string> dict = new Dictionary<string, string>();
         dict.Add("level", levelNum.ToString());
         dict.Add("score", levelResult.score.ToString());
-        string feedLinkCaption = App.text(s, dict);
+        string feedLinkCaption = App.text("feed_level_complete_link_caption", dict);
 
         string actionLinkURL = "https://apps.facebook.com/" + FB.AppId + "/?ref=congratulate&player=" + FB.UserId  + "&v=" + img;
         FB.Feed("", "https://apps.facebook.com/" + FB.AppId + "/?ref=completelevel&v=" + img, App.text("feed_level_complete_link_name"), 

@@ -82,7 +82,7 @@ public class DialogDailySendingLives: HelpDialogManager {
             fIds.Add(list[i].uid);
         }
 
-        Session.NetworkService.SendHeartToFriends(fIds, new Facebook.FacebookDelegate(SendHeartcallbackProcess));
+        Session.NetworkService.SendHeartToFriends(fIds, SendHeartcallbackProcess);
     }
 
     private void SendHeartcallbackProcess(FBResult result) {

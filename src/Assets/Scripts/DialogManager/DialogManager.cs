@@ -64,7 +64,7 @@ public class DialogManager : MonoBehaviour {
 
 		GA ga = GA.getInstance();
 		if (ga != null) {
-			GA.getInstance().OnDialogOpen(conf.name);
+			ga.OnDialogOpen(conf.name);
 		}
 	}
 
@@ -74,7 +74,7 @@ public class DialogManager : MonoBehaviour {
 
 		GA ga = GA.getInstance();
 		if (ga != null) {
-			GA.getInstance().OnDialogClose(conf.name);
+			ga.OnDialogClose(conf.name);
 		}
 	}
 

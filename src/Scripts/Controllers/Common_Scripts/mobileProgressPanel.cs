@@ -54,7 +54,7 @@ public class MobileProgressPanel : MonoBehaviour, IHUDPanel
 			progressMax = lpd.star3Score*1.1f;
 			setupStars(lpd);
 		}
-		float width = Mathf.Clamp((float)lpd.currentScore/(float)(progressMax)*292f, 0f, 292f);
+		float width = Mathf.Clamp((float)lpd.currentScore/progressMax*292f, 0f, 292f);
 		progress.sizeDelta = new Vector2(width, 58.5f);
 		if(currentStars != lpd.stars)
 		{

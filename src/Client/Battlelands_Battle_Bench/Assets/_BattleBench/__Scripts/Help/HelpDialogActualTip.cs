@@ -53,8 +53,7 @@ public class HelpDialogActualTip : HelpDialogManager {
 
         List<HelpMeta>  res = new List<HelpMeta>();
         foreach(string id in Session.tips[level]){
-            string fid = id;
-            HelpMeta meta = actualTip.Find(refi => refi.id == fid);
+            HelpMeta meta = actualTip.Find(refi => refi.id == id);
 
             if (meta != null)
                 res.Add(meta);

@@ -19,7 +19,7 @@ public class HelpDialogManager : MonoBehaviour, IDialog {
     public virtual void Activate(System.Action<string> callback) {
         GA ga = GA.getInstance();
         if (ga != null)
-            GA.getInstance().OnDialogOpen(conf.name);
+            ga.OnDialogOpen(conf.name);
     }
 
     protected IEnumerator showHelpDialog() {
@@ -31,7 +31,7 @@ public class HelpDialogManager : MonoBehaviour, IDialog {
     public virtual void Diactivate() {
         GA ga = GA.getInstance();
         if (ga != null)
-            GA.getInstance().OnDialogClose(conf.name);
+            ga.OnDialogClose(conf.name);
     }
 
     public virtual void ButtonClicked(string name) {
