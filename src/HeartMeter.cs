@@ -47,7 +47,7 @@ public class HeartMeter : MonoBehaviour {
 			if (liveNum != null)
 				liveNum.text = livesNum.ToString();
 
-			if (livesNum == 5) {
+			if (livesNum == FinanceManager.maxLivesNum) {
 				pers = 100;
 				if(clock != null)
 					clock.text = App.text("live_num_full");

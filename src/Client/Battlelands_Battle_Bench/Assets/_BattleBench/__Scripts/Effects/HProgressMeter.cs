@@ -57,7 +57,7 @@ public class HProgressMeter : MonoBehaviour
             plight.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1, pers / 50);
 
             int ln = FinanceManager.GetLivesNum();
-            if (ln == 5)
+            if (ln == FinanceManager.maxLivesNum)
             {
                 pers = 100;
 				clock.text = App.text("live_num_full");
