@@ -302,6 +302,7 @@ public static class Scenes
 			d.button1Text0 = Make("button1Text0", d.button0.gameObject).AddComponent<TextMeshProUGUI>();
 			d.button1Text1 = Make("button1Text1", d.button1.gameObject).AddComponent<TextMeshProUGUI>();
 			d.button1Text2 = Make("button1Text2", d.button2.gameObject).AddComponent<TextMeshProUGUI>();
+			d.picture = Make("picture", d.gameObject, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
 			UIButton("escape", d.gameObject, d, "buttonClick", "escape");
 		}),
 		D<DialogDailySendingLives>(d => {

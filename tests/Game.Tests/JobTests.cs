@@ -174,15 +174,17 @@ public class JobTests : GameTest
 	public void Job07_ServerSyncConfigPassTimeAndExternalNote()
 	{
 		string note = Path.GetTempFileName();
-		File.WriteAllText(note, "{\"title\":\"Hello\",\"text\":\"News\",\"buttons\":{\"button0\":{\"title\":\"OK\",\"kind\":0,\"param\":\"escape\"}}}");
 		Store.SetUnlockedLevel(21);
 		Start();
+		File.WriteAllText(note, "{\"title\":\"Hello\",\"text\":\"News\",\"pic\":\"" + GLOBALS.fbPictureURL + "note/picture?width=64&height=32\",\"buttons\":{\"button0\":{\"title\":\"OK\",\"kind\":0,\"param\":\"escape\"}}}");
 		Player.server.externalNoteFile = note;
 		Until(() => Store.GetMaxLevel() == Player.server.maxLevel && Session.bonusCode != "");
 		Until(() => Session.secondsToPass > 0);
 		Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "levels", "level14.json")), Store.GetLevelJson(14));
 		WaitDialog("externalNote");
 		Assert.Equal("Hello", Text("title"));
+		RectTransform picture = Player.Active().First(g => g.name == "picture").GetComponent<RectTransform>();
+		Until(() => picture.sizeDelta == new Vector2(64, 32));
 		Do("click button0", "wait 1");
 		Until(() => Sent("enButon").Contains("{\"type\":\"button0\"}"));
 		Assert.Null(Dialog);
