@@ -79,7 +79,7 @@ public static class MapScene
 		Fill(map);
 
 		EnergySaver saver = Make("EnergySaver", null, typeof(EnergySaver)).GetComponent<EnergySaver>();
-		saver.MapUI = ui;
+		saver.MapUI = map.gameObject; // the points only: the meters, sign and bell start their watchers once, and a hidden object ends them
 		saver.content = Blank("sleep", saver.gameObject);
 	}
 

@@ -210,10 +210,13 @@ public class JobTests : GameTest
 		Assert.Equal(3f, cam.orthographicSize, 3);
 		Assert.Equal(2.98f, cam.transform.position.y, 3);
 		Do("wait 61");
-		Assert.False(Shown("MapUI"));
+		Assert.False(Shown("Map"));
 		Assert.True(Shown("sleep"));
 		Do("click EnergySaver");
-		Assert.True(Shown("MapUI"));
+		Assert.True(Shown("Map"));
+		FinanceManager.DecreaseLivesNum(1);
+		Do("wait 1");
+		Assert.Equal("4", Text("mliveNum"));
 	}
 
 	[Fact]
