@@ -28,6 +28,8 @@ namespace UnityEngine.UI
     public class Toggle : MonoBehaviour
     {
         public bool isOn;
+
+        void OnMouseUpAsButton() => isOn = !isOn; // a click ticks or unticks it
     }
 
     // While enabled, its active RectTransform children share its rect evenly: a column from the top or a row from the left.

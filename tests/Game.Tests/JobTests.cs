@@ -171,6 +171,19 @@ public class JobTests : GameTest
 	}
 
 	[Fact]
+	public void Job06_DailySendingLivesSkipInvitableFriendsWhenUnticked()
+	{
+		Store.SetUnlockedLevel(12);
+		Start();
+		Do("wait 4", "click fbLogin");
+		Until(() => Shown("heart"));
+		Do("click RequestCommunicator");
+		WaitDialog("dailySendingLives");
+		Do("click invitedToggle", "click continue");
+		Until(() => Sent("logger").Any(l => l.Contains("Player sent heart to " + Session.friendsData.Count + " friends")));
+	}
+
+	[Fact]
 	public void Job07_ServerSyncConfigPassTimeAndExternalNote()
 	{
 		string note = Path.GetTempFileName();
