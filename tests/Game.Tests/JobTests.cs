@@ -270,9 +270,14 @@ public class JobTests : GameTest
 	[Fact]
 	public void Job11_WinStoresResultAndShowsCompleted()
 	{
-		PlayLevel("{'maxGems':30,'moves':5,'star1Score':500,'star2Score':1000,'star3Score':1000000," + Red + ",'targets':[{'type':'gem','kind':'red','num':3}]}");
+		// the move reaches the target but not the first star: the win's bonus moves earn it
+		PlayLevel("{'maxGems':30,'moves':5,'star1Score':2000,'star2Score':4000,'star3Score':1000000," + Red + ",'targets':[{'type':'gem','kind':'red','num':3}]}");
+		int completions = 0;
+		Messenger<int, LevelResult>.AddListener("LevelCompleted", (level, result) => completions++);
 		Drag(Chain(3));
 		WaitDialog("levelCompleted");
+		Do("wait 3");
+		Assert.Equal(1, completions);
 		Assert.Equal(0, Progress.moveLeft);
 		Assert.True(Progress.currentScore > 1500);
 		Assert.Equal(Progress.currentScore.ToString(), Text("scoreLabel"));

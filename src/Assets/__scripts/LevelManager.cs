@@ -1053,7 +1053,7 @@ public class LevelManager: PopulationManager
         Messenger<int>.Broadcast("ScoreChanged", currentScore);
         starsUpdate();
         
-        if((isTargetReached() == true) && (currentScore >= star1Score) && (!lostCheckInProgress))
+        if((isTargetReached() == true) && (currentScore >= star1Score) && (!lostCheckInProgress) && (!isLevelCompleted))
         {
             lostCheckInProgress = true;
             App.log("Last banana met the ground!");
